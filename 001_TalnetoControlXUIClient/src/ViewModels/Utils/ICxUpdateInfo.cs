@@ -1,0 +1,9 @@
+namespace Talneto.ControlX.UIClient.ViewModels.Utils;
+
+public interface ICxUpdateInfo
+{
+    /// <summary>
+    /// Latest version is given as a string.
+    /// </summary>
+    string LastVersion { get; }
+}
