@@ -295,7 +295,7 @@ public class ControlXService
         await _schedulerService.Stop();
         await _serviceSettingsService.Stop();
         await _commandProxyService.Stop();
-        await _schedulerService.Stop();
+        await _serviceModeService.Stop();
     }
 
     private void OnHistoryMessageChanged(object? sender, List<HistoryMessageDto> e)
@@ -454,7 +454,7 @@ public class ControlXService
             .WithTopicGenerationStrategy(new MqttRpcClientTopicGenerationWithParametersStrategy(topic))
             .Build();
 
-        IMqttRpcClient mqttRpcClient = new MqttClientFactory().CreateMqttRpcClient(_mqttClient, options);
+        using IMqttRpcClient mqttRpcClient = new MqttClientFactory().CreateMqttRpcClient(_mqttClient, options);
 
         try
         {

@@ -156,6 +156,7 @@ public class MqttClientService : IClientService
             _loginOptions = options;
             await LogoutCore("Relogin");
         }
+        _loginOptions = options;
 
         _logger?.LogInformation("Login with '[{host}]'", options.Host);
 

@@ -169,7 +169,7 @@ public class ServicesTopicHandler
             (topic, name, payload) => new ControlXServiceDescriptor
             {
                 Topic = topic,
-                SchedulerState = payload.Equals("1"),
+                SchedulerState = payload?.Equals("1") ?? false,
                 Name = name,
                 LastTime = DateTimeOffset.MinValue,
             });

@@ -135,15 +135,15 @@ public partial class DevicesSectionViewModel : ServiceSection
         switch (e.Reason)
         {
             case CollectionChangedReason.Add:
-            case CollectionChangedReason.Update:
+            case CollectionChangedReason.Updated:
                 AddOrUpdate(e.NewItem);
                 break;
-            case CollectionChangedReason.Remove:
+            case CollectionChangedReason.Removed:
                 DeviceViewModel? deviceVm = GetDevice(e.OldItem);
                 if (deviceVm is not null) Devices.Remove(deviceVm);
                 break;
-            case CollectionChangedReason.Clear:
-                // Clear rebuilds the list from the service's current devices rather than leaving
+            case CollectionChangedReason.Refresh:
+                // Refresh rebuilds the list from the service's current devices rather than leaving
                 // it empty.
                 Devices.Clear();
                 foreach (DeviceDto device in _controlXService.Devices) AddOrUpdate(device);

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Talneto.ControlX.Common;
 using Talneto.ControlX.Common.Mqtt;
 using Talneto.ControlX.Data.ProjectDto;
-using Talneto.ControlX.UIClient.Service.Common.Entities;
 using Talneto.ControlX.UIClient.Service.Common.EventsArgs;
 using Talneto.ControlX.UIClient.Service.Utils;
 
@@ -188,11 +187,11 @@ internal class ProjectEntitiesService
     }
 
     /// <summary>
-    /// Only the three subscriptions are dropped; the universe data timer keeps running unless
-    /// UnsubscribeFromUniverseData was called.
+    /// The three subscriptions are dropped and the universe data keep-alive timer is stopped.
     /// </summary>
     public async Task Stop()
     {
+        _universeDataTimer.Change(-1, -1);
         await _messageDispatcher.Unsubscribe(_cadInfoTopicId);
         await _messageDispatcher.Unsubscribe(_universeDataReceiveTopicId);
         await _messageDispatcher.Unsubscribe(_devicesInfoTopicId);

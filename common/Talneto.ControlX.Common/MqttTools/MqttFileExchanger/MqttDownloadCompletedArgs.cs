@@ -1,0 +1,5 @@
+namespace Talneto.ControlX.MqttTools.MqttFileExchanger;
+
+public class MqttDownloadCompletedArgs : EventArgs
+{
+}
