@@ -695,6 +695,8 @@ public class ControlXService
 
     private void OnDownloadCancelled(object? sender, string e)
     {
+        UnsubscribeDownload();
+        _mqttFileDownloader = null;
         DownloadCancelled?.Invoke(this, e);
     }
 

@@ -1,31 +1,33 @@
 // Stand-in for the ControlX controller service and its MQTT broker, used for running and testing the client.
-// The simulated controller service: an MQTT client of the stand-in broker that publishes its state retained under
-// talneto/cx/<id>/v1/state/* and applies the state setters (.../dmx/set, .../scheduler/set, .../servicename/set)
-// by changing its in-memory state and re-publishing the read topic. It never talks to a device.
+// The simulated controller's state (talneto/cx/<id>/v1/state/*, all retained): health (DateTimeOffset "O",
+// refreshed every HealthInterval), version, servicename, projectname (text), dmx (integer DmxPlayerState),
+// scheduler and busy ("1"/"0"), startat (DateTimeOffset "O"), license (JSON LicenseInfoDto) and hardware
+// (JSON HardwareInfoDto, SystemInfo from this machine). The project (v1/state/project) belongs to ProjectSimulation.
+// It applies the state setters (.../dmx/set, .../scheduler/set, .../servicename/set) by changing its in-memory
+// state and re-publishing the read topic. It never talks to a device.
 using System.Globalization;
+using System.Runtime.InteropServices;
 using MQTTnet;
-using MQTTnet.Formatter;
-using MQTTnet.Protocol;
+using Talneto.ControlX.Data.ServiceDto;
 
 namespace ControlXController;
 
-public sealed class SimulatedController : IAsyncDisposable
+public sealed class SimulatedController : IControllerComponent, IAsyncDisposable
 {
-    public const string RootTopic = "talneto/cx";
+    public const string RootTopic = ControllerLink.RootTopic;
 
-    private readonly IMqttClient _client;
+    private readonly ControllerLink _link;
+    private readonly HistoryLog _history;
     private readonly ControllerOptions _options;
-    private readonly string _stateTopic;
-    private readonly CancellationTokenSource _stop = new();
     private Task _healthLoop = Task.CompletedTask;
 
-    private SimulatedController(IMqttClient client, ControllerOptions options)
+    public SimulatedController(ControllerLink link, HistoryLog history)
     {
-        _client = client;
-        _options = options;
-        _stateTopic = $"{RootTopic}/{options.ServiceId}/v1/state";
-        ServiceName = options.ServiceName;
-        ProjectName = options.ProjectName;
+        _link = link;
+        _history = history;
+        _options = link.Options;
+        ServiceName = _options.ServiceName;
+        ProjectName = _options.ProjectName;
     }
 
     public string ServiceId => _options.ServiceId;
@@ -37,66 +39,60 @@ public sealed class SimulatedController : IAsyncDisposable
     public bool SchedulerOn { get; private set; }
     public bool Busy { get; private set; }
     public DateTimeOffset StartAt { get; } = DateTimeOffset.Now;
-
-    public static async Task<SimulatedController> StartAsync(int brokerTcpPort, ControllerOptions options)
+    public LicenseInfoDto License { get; } = new();
+    public HardwareInfoDto Hardware { get; } = new()
     {
-        var client = new MqttClientFactory().CreateMqttClient();
-        var controller = new SimulatedController(client, options);
-        client.ApplicationMessageReceivedAsync += controller.OnMessageAsync;
+        SystemInfo = $"{RuntimeInformation.OSDescription} ({RuntimeInformation.OSArchitecture}), "
+                     + $"{Environment.ProcessorCount} processors, .NET {Environment.Version}",
+    };
 
-        var connected = await client.ConnectAsync(new MqttClientOptionsBuilder()
-            .WithTcpServer("127.0.0.1", brokerTcpPort)
-            .WithCredentials(options.User, options.Password)
-            .WithProtocolVersion(MqttProtocolVersion.V500)
-            .WithClientId($"controlx-standin-{options.ServiceId}")
-            .WithCleanStart()
-            .Build());
-        if (connected.ResultCode != MqttClientConnectResultCode.Success)
-            throw new InvalidOperationException($"ControlXController: the simulated service could not log in ({connected.ResultCode}).");
+    public async Task StartAsync()
+    {
+        await _link.SubscribeAsync("v1/state/dmx/set", OnDmxSetAsync);
+        await _link.SubscribeAsync("v1/state/scheduler/set", OnSchedulerSetAsync);
+        await _link.SubscribeAsync("v1/state/servicename/set", OnServiceNameSetAsync);
 
-        await client.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
-            .WithTopicFilter($"{controller._stateTopic}/dmx/set", MqttQualityOfServiceLevel.AtLeastOnce)
-            .WithTopicFilter($"{controller._stateTopic}/scheduler/set", MqttQualityOfServiceLevel.AtLeastOnce)
-            .WithTopicFilter($"{controller._stateTopic}/servicename/set", MqttQualityOfServiceLevel.AtLeastOnce)
-            .Build());
+        await PublishHealthAsync();
+        await PublishStateAsync("version", Version);
+        await PublishStateAsync("servicename", ServiceName);
+        await PublishStateAsync("projectname", ProjectName);
+        await PublishStateAsync("dmx", DmxState.ToString(CultureInfo.InvariantCulture));
+        await PublishStateAsync("scheduler", SchedulerOn ? "1" : "0");
+        await PublishStateAsync("busy", Busy ? "1" : "0");
+        await PublishStateAsync("startat", StartAt.ToString("O", CultureInfo.InvariantCulture));
+        await _link.PublishJsonAsync("v1/state/license", License);
+        await _link.PublishJsonAsync("v1/state/hardware", Hardware);
 
-        await controller.PublishHealthAsync();
-        await controller.PublishStateAsync("version", controller.Version);
-        await controller.PublishStateAsync("servicename", controller.ServiceName);
-        await controller.PublishStateAsync("projectname", controller.ProjectName);
-        await controller.PublishStateAsync("dmx", controller.DmxState.ToString(CultureInfo.InvariantCulture));
-        await controller.PublishStateAsync("scheduler", controller.SchedulerOn ? "1" : "0");
-        await controller.PublishStateAsync("busy", controller.Busy ? "1" : "0");
-        await controller.PublishStateAsync("startat", controller.StartAt.ToString("O", CultureInfo.InvariantCulture));
-
-        controller._healthLoop = controller.RunHealthLoopAsync();
-        return controller;
+        _healthLoop = RunHealthLoopAsync();
     }
 
-    private async Task OnMessageAsync(MqttApplicationMessageReceivedEventArgs e)
+    private async Task OnDmxSetAsync(MqttApplicationMessage message)
     {
-        var topic = e.ApplicationMessage.Topic;
-        var payload = e.ApplicationMessage.ConvertPayloadToString();
+        if (!int.TryParse(message.ConvertPayloadToString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var dmx))
+        {
+            await _history.WarningAsync("Player", $"Player state \"{message.ConvertPayloadToString()}\" is not a state");
+            return;
+        }
+        DmxState = dmx;
+        await PublishStateAsync("dmx", DmxState.ToString(CultureInfo.InvariantCulture));
+        await _history.InfoAsync("Player", $"Player state set to {DmxState}");
+    }
 
-        if (topic == $"{_stateTopic}/dmx/set")
-        {
-            if (!int.TryParse(payload, NumberStyles.Integer, CultureInfo.InvariantCulture, out var dmx))
-                return;
-            DmxState = dmx;
-            await PublishStateAsync("dmx", DmxState.ToString(CultureInfo.InvariantCulture));
-        }
-        else if (topic == $"{_stateTopic}/scheduler/set")
-        {
-            SchedulerOn = payload == "1";
-            await PublishStateAsync("scheduler", SchedulerOn ? "1" : "0");
-        }
-        else if (topic == $"{_stateTopic}/servicename/set")
-        {
-            if (string.IsNullOrEmpty(payload))
-                return;
-            ServiceName = payload;
-            await PublishStateAsync("servicename", ServiceName);
-        }
+    private async Task OnSchedulerSetAsync(MqttApplicationMessage message)
+    {
+        SchedulerOn = message.ConvertPayloadToString() == "1";
+        await PublishStateAsync("scheduler", SchedulerOn ? "1" : "0");
+        await _history.InfoAsync("Scheduler", SchedulerOn ? "Scheduler switched on" : "Scheduler switched off");
+    }
+
+    private async Task OnServiceNameSetAsync(MqttApplicationMessage message)
+    {
+        var payload = message.ConvertPayloadToString();
+        if (string.IsNullOrEmpty(payload))
+            return;
+        ServiceName = payload;
+        await PublishStateAsync("servicename", ServiceName);
+        await _history.InfoAsync("Service", $"Service renamed to \"{ServiceName}\"");
     }
 
     private async Task RunHealthLoopAsync()
@@ -104,7 +100,7 @@ public sealed class SimulatedController : IAsyncDisposable
         using var timer = new PeriodicTimer(_options.HealthInterval);
         try
         {
-            while (await timer.WaitForNextTickAsync(_stop.Token))
+            while (await timer.WaitForNextTickAsync(_link.Stopping))
                 await PublishHealthAsync();
         }
         catch (OperationCanceledException)
@@ -120,21 +116,7 @@ public sealed class SimulatedController : IAsyncDisposable
         PublishStateAsync("health", DateTimeOffset.Now.ToString("O", CultureInfo.InvariantCulture));
 
     /// <summary>Publishes talneto/cx/&lt;id&gt;/v1/state/&lt;name&gt; retained.</summary>
-    private Task PublishStateAsync(string name, string payload) =>
-        _client.PublishAsync(new MqttApplicationMessageBuilder()
-            .WithTopic($"{_stateTopic}/{name}")
-            .WithPayload(payload)
-            .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
-            .WithRetainFlag()
-            .Build(), _stop.Token);
+    private Task PublishStateAsync(string name, string payload) => _link.PublishAsync($"v1/state/{name}", payload);
 
-    public async ValueTask DisposeAsync()
-    {
-        _stop.Cancel();
-        await _healthLoop;
-        if (_client.IsConnected)
-            await _client.DisconnectAsync();
-        _client.Dispose();
-        _stop.Dispose();
-    }
+    public async ValueTask DisposeAsync() => await _healthLoop;
 }
