@@ -23,27 +23,6 @@ namespace Talneto.ControlX.UIClient;
 
 public partial class App : Application
 {
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        var that = this;
-        // The view locator is added before the main window is created so views for data are found
-        // from the first render.
-        that.DataTemplates.Add(new ViewLocator());
-
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            desktop.MainWindow = new MainWindow();
-        }
-
-        // The base call comes last, after the window is assigned.
-        base.OnFrameworkInitializationCompleted();
-    }
-
     private static Control CreateSpinnerArrow()
     {
         // The geometry is drawn in a 9 by 4.5 box and Uniform stretch scales it into 8 by 4,

@@ -27,19 +27,6 @@ namespace Talneto.ControlX.UIClient;
 
 public partial class App : Application
 {
-    public override void Initialize()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-            desktop.MainWindow = new MainWindow();
-
-        base.OnFrameworkInitializationCompleted();
-    }
-
     /// <summary>
     /// Builds the shared base look for the arrow toggle: a transparent, full-width, 24-pixel row
     /// whose template puts the chevron in an Auto column on the right.

@@ -165,5 +165,8 @@ public partial class App : Application
 
             return _PART_MenuItemRootBorder;
         }
+
+        // The string-header text is the one App.6 builds.
+        public static object Build_29(IServiceProvider context) => ((App)Current!).CreateMenuItemAccessText();
     }
 }

@@ -20,60 +20,6 @@ namespace Talneto.ControlX.UIClient;
 
 public partial class App : Application
 {
-    /// <summary>
-    /// Reads settings and applies the culture before AvaloniaXamlLoader.Load, so resources loaded
-    /// with the XAML see the chosen language. Any Settings_Lang value that contains neither "CN"
-    /// nor "EN" falls back to en-US.
-    /// </summary>
-    public override void Initialize()
-    {
-        #region Set UI Language by culture.
-        // 在这里获取用户配置中的 UI Language 设置，设置 LocalizationService 的语言。
-        var settings = Program.SettingsService.LoadSettings();
-
-        //中文改中文
-        if (settings.Settings_Lang.Contains("CN", StringComparison.OrdinalIgnoreCase))
-        {
-            Program.LocalizationService.ChangeCulture(CultureInfo.GetCultureInfo("zh-CN"));
-            // The first-chance handler is attached only when the Chinese setting is active. It
-            // runs for every exception thrown in the domain, including ones caught later, so it
-            // only writes to the console and never rethrows.
-            AppDomain.CurrentDomain.FirstChanceException += (sender, e) =>
-            {
-                Console.WriteLine($"[ExceptionOcc] (First Chance) by ControlX.UIClient: {e.Exception.GetType().FullName}: {e.Exception.Message}");
-                // Binding chain and disposed-object exceptions get a one-line notice instead of a
-                // full dump, which keeps the console log short.
-                if (e.Exception is BindingChainException or ObjectDisposedException)
-                {
-                    Console.WriteLine($"Ignored [{e.Exception.GetType()}] exception of binding failed and disposed.");
-                    // 忽略
-                }
-                else
-                {
-                    Console.WriteLine($"Exception:\n {e.Exception}\n. ");
-                }
-            };
-        }
-        //英文改英文
-        else if (settings.Settings_Lang.Contains("EN", StringComparison.OrdinalIgnoreCase))
-        {
-            Program.LocalizationService.ChangeCulture(CultureInfo.GetCultureInfo("en-US"));
-        }
-        else
-        {
-            //改为缺省的样式。
-            Program.LocalizationService.ChangeCulture(CultureInfo.GetCultureInfo("en-US"));
-        }
-        #endregion
-
-        //加载并应用协议文件或者本地图标包。
-        _ = LicensesProvider.GetInstance2(this);
-
-        // Loading the XAML comes last, after the culture change and the license/icon load have
-        // started.
-        AvaloniaXamlLoader.Load(this);
-    }
-
     #region Menu styles.
     // 菜单项的文本。
     private AccessText CreateMenuItemAccessText()

@@ -31,56 +31,6 @@ namespace Talneto.ControlX.UIClient;
 
 public partial class App : Application
 {
-    public override void Initialize() => AvaloniaXamlLoader.Load(this);
-
-    /// <summary>
-    /// Only a classic desktop lifetime gets a main window here; under any other lifetime the method
-    /// goes straight to the base call.
-    /// </summary>
-    public override void OnFrameworkInitializationCompleted()
-    {
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
-        {
-            // Avoid duplicate validations from both Avalonia and the CommunityToolkit.
-            // More info: https://docs.avaloniaui.net/docs/guides/development-guides/data-validation#manage-validationplugins
-            DisableAvaloniaDataAnnotationValidation();
-            // The main view model comes from the shared service provider, so it must be registered
-            // there before the framework finishes initializing.
-            var _container = Program.ServiceProvider;
-            // GetService returns null for an unregistered type, so a missing registration stops
-            // startup with an exception instead of opening a window without a data context.
-            var _mainWindowVM=_container.GetService<MainViewModel>()??
-                throw new InvalidOperationException("MainViewModel not found!");
-            desktop.MainWindow = new MainWindow
-            {
-                DataContext = _mainWindowVM,
-            };
-        }
-
-        // Runs after MainWindow is assigned, so the window is already in place when the base
-        // implementation completes startup.
-        base.OnFrameworkInitializationCompleted();
-    }
-
-    /// <summary>
-    /// Removes every DataAnnotations validator from the global binding plugin list, which affects
-    /// all bindings in the process, not just the main window.
-    /// </summary>
-    private void DisableAvaloniaDataAnnotationValidation()
-    {
-        // Get an array of plugins to remove
-        var dataValidationPluginsToRemove =
-            BindingPlugins.DataValidators.OfType<DataAnnotationsValidationPlugin>().ToArray();
-
-        // remove each entry found
-        foreach (var plugin in dataValidationPluginsToRemove)
-        {
-            // The matches were copied with ToArray first, because removing items from the live
-            // list while a foreach walks it would throw.
-            BindingPlugins.DataValidators.Remove(plugin);
-        }
-    }
-
     /// <summary>
     /// Material menu theme with a transparent background and a scrollable items presenter.
     /// </summary>

@@ -16,10 +16,6 @@ using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
 using Talneto.ControlX.UIClient.Views;
 using Talneto.ControlX.UIClient.Views.Converters;
 
-using DialogHost.Styles;
-
-using LocalizationService;
-
 using Material.Styles.Controls;
 
 using Microsoft.Extensions.DependencyInjection;
@@ -34,42 +30,6 @@ namespace Talneto.ControlX.UIClient;
 
 public partial class App : Avalonia.Application
 {
-    public override void Initialize()
-    {
-        // Added before AvaloniaXamlLoader.Load so that markup loaded there can resolve this
-        // converter as a static resource.
-        this.Resources.Add("KeyToTranslationConverter", new Views.Converters.KeyToTranslationConverterCls());
-        AvaloniaXamlLoader.Load(this);
-        this.DataTemplates.Add(new ViewLocator());
-        this.Styles.Add(new DialogHostStyles());
-    }
-
-    public override void OnFrameworkInitializationCompleted()
-    {
-        switch (this.ApplicationLifetime)
-        {
-            case IClassicDesktopStyleApplicationLifetime desktop:
-                // The service provider, Splat resolver and localization are set up only for the
-                // classic desktop lifetime; other lifetimes get no main window here.
-                ServiceProvider serviceProvider = Startup.BuildServiceProvider();
-
-                // Hands the container to Splat so ReactiveUI lookups resolve from the same
-                // registrations.
-                serviceProvider.UseMicrosoftDependencyResolver();
-
-                LocalizationSubscribe.Subscribe(Locales.ControlXUi, Locales.ControlX);
-
-                var viewModel = serviceProvider.GetRequiredService<IMainWindowViewModel>();
-
-                var mainView = new MainWindow { DataContext = viewModel };
-
-                desktop.MainWindow = mainView;
-                break;
-        }
-
-        base.OnFrameworkInitializationCompleted();
-    }
-
     public override void RegisterServices()
     {
         base.RegisterServices();

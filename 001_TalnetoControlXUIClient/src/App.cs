@@ -6,13 +6,14 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Avalonia.Xaml.Interactivity;
-using Talneto.ControlX.UIClient.Views.Behaviours;
+using Talneto.ControlX.UIClient.Views.Controls;
 using Material.Styles.Assists;
 using Material.Styles.Controls;
 
@@ -94,15 +95,15 @@ namespace Talneto.ControlX.UIClient
             textBox.SetValue(StyledElement.ThemeProperty, Current?.FindResource("MaterialOnlyPresenterTextBox") as ControlTheme, BindingPriority.Template);
 
             var behaviors = Interaction.GetBehaviors(textBox);
-            var numberOnlyBehavior = new NumberOnlyTextBoxBehavior();
+            var numberOnlyBehavior = new NumberTextBoxBehavior();
             // Maximum is bound through the nearest NumericUpDown ancestor, and Minimum below
             // through the template binding. Both bounds feed the digits-only behaviour, so typed
             // input stays within the field's range.
-            numberOnlyBehavior.Bind(NumberOnlyTextBoxBehavior.MaximumProperty, new Binding("Maximum")
+            numberOnlyBehavior.Bind(NumberTextBoxBehavior.MaximumProperty, new Binding("Maximum")
             {
                 RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(NumericUpDown) }
             });
-            numberOnlyBehavior[~NumberOnlyTextBoxBehavior.MinimumProperty] = new TemplateBinding(NumericUpDown.MinimumProperty);
+            numberOnlyBehavior[~NumberTextBoxBehavior.MinimumProperty] = new TemplateBinding(NumericUpDown.MinimumProperty);
             behaviors.Add(numberOnlyBehavior);
 
             return rootPanel;
@@ -120,7 +121,7 @@ namespace Talneto.ControlX.UIClient
             theme.Setters.Add(new Setter(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(16777215u)));
             theme.Setters.Add(new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)));
             theme.Setters.Add(new Setter(TemplatedControl.TemplateProperty,
-                new FuncControlTemplate((templatedParent, nameScope) => BuildNumericUpDownTemplate(nameScope))));
+                new FuncControlTemplate((templatedParent, nameScope) => BuildNumericUpDownSpinnerTemplate(nameScope))));
 
             // Pointer hover over the whole control sets the underline's hovered state.
             var hoveredUnderline = new Style(x => x.Nesting().Class(":pointerover").Template().OfType<MaterialUnderline>().Name("Underline"));

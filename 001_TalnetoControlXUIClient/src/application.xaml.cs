@@ -5,12 +5,14 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings;
 using Avalonia.Media;
 using Avalonia.Styling;
 using Material.Styles.Assists;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace Talneto.ControlX.UIClient;
 
@@ -135,12 +137,12 @@ public partial class App : Avalonia.Application
                 // NumericUpDown binding.
                 var rightStyle = new Style(x => x.Nesting().Class(":right"));
                 rightStyle.Setters.Add(new Setter(TemplatedControl.TemplateProperty,
-                    new FuncControlTemplate((parent, scope) => (Control)Build_10(serviceProvider))));
+                    new FuncControlTemplate((parent, scope) => (Control)Build_10(parent, scope))));
                 theme.Children.Add(rightStyle);
 
                 var leftStyle = new Style(x => x.Nesting().Class(":left"));
                 leftStyle.Setters.Add(new Setter(TemplatedControl.TemplateProperty,
-                    new FuncControlTemplate((parent, scope) => (Control)Build_11(serviceProvider))));
+                    new FuncControlTemplate((parent, scope) => (Control)Build_11(parent, scope))));
                 theme.Children.Add(leftStyle);
 
                 return theme;
@@ -170,6 +172,16 @@ public partial class App : Avalonia.Application
                 path.SetValue(Path.DataProperty, Geometry.Parse("M0,5 L4.5,.5 9,5 6,5 4.5,3.5 3,5 z"), BindingPriority.Template);
                 return path;
             }
+
+            // The down arrow and the two spinner layouts are the ones App.2 and App.3 build; the
+            // layouts take the template's name scope, so ButtonSpinner finds its PART_ elements.
+            public static object Build_9(IServiceProvider serviceProvider) => CreateSpinnerArrow();
+
+            public static object Build_10(TemplatedControl parent, INameScope scope) =>
+                ((App)Current!).CreateButtonSpinnerTemplate((ButtonSpinner)parent, scope);
+
+            public static object Build_11(TemplatedControl parent, INameScope scope) =>
+                ((App)Current!).CreateButtonSpinnerContent((ButtonSpinner)parent, scope);
         }
         #endregion
 

@@ -15,9 +15,9 @@ public partial class CustomTheme
     /// </summary>
     public void ExtraSetup()
     {
-        this.customDictionary = new ResourceInclude(new System.Uri("avares://Talneto.ControlX.UIClient/Assets/CustomTheme.axaml"))
+        this.customDictionary = new ResourceInclude(new System.Uri("avares://ControlX.UIClient/Assets/CustomTheme.axaml"))
         {
-            Source = new System.Uri("avares://Talneto.ControlX.UIClient/Assets/CustomTheme.axaml")
+            Source = new System.Uri("avares://ControlX.UIClient/Assets/CustomTheme.axaml")
         };
     }
     /// <summary>

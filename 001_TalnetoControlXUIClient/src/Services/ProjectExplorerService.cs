@@ -1,6 +1,5 @@
 using Avalonia.Controls.Shapes;
 
-using Talneto.ControlX.UIClient.Common;
 using Talneto.ControlX.UIClient.Models;
 using Talneto.ControlX.UIClient.ViewModels.Explorers;
 using Talneto.ControlX.UIClient.ViewModels.Explorers.BaseModels;

@@ -1,0 +1,7 @@
+using ReactiveUI;
+
+namespace Talneto.ControlX.UIClient.ViewModels;
+
+public class ViewModelBase : ReactiveObject
+{
+}
