@@ -1,0 +1,121 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
+using Avalonia.Styling;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using DialogHostAvalonia;
+using Avalonia.Xaml.Interactivity;
+using Talneto.ControlX.UIClient;
+using Talneto.ControlX.UIClient.Settings;
+using Talneto.ControlX.UIClient.Utils.PlatformProviders;
+using Talneto.ControlX.UIClient.ViewModels;
+using Talneto.ControlX.UIClient.Views;
+using Talneto.ControlX.UIClient.Views.Controls;
+using Talneto.LocalizationService.Core.Localization;
+
+namespace ControlX.Tests;
+
+/// <summary>The main window, its bar and the shell's settings, on the headless platform.</summary>
+public class ShellTests
+{
+    private static (MainWindow Window, MainViewModel ViewModel) ShowMainWindow()
+    {
+        var vm = new MainViewModel(((App)Application.Current!).UserSettings);
+        var window = new MainWindow { DataContext = vm };
+        window.Show();
+        Dispatcher.UIThread.RunJobs();
+        return (window, vm);
+    }
+
+    [AvaloniaFact]
+    public void Main_window_shows_the_main_view_with_its_bar()
+    {
+        var (window, _) = ShowMainWindow();
+
+        var mainView = window.GetVisualDescendants().OfType<MainView>().Single();
+        Assert.Contains(mainView.GetVisualDescendants().OfType<Button>(), b => b.IsVisible);
+        Assert.NotNull(mainView.GetVisualDescendants().OfType<DialogHost>().SingleOrDefault());
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void Theme_commands_switch_the_theme_variant_and_the_saved_choice_is_restored()
+    {
+        var (window, vm) = ShowMainWindow();
+
+        vm.SwitchToLightThemeCommand.Execute().Subscribe();
+        Assert.Equal(ThemeVariant.Light, Application.Current!.ActualThemeVariant);
+        var restored = new MainViewModel(ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!);
+        Assert.False(restored.IsDarkTheme);
+        Assert.True(restored.Themes.Single(t => t.Name == MainViewModel.LightTheme).IsSelected);
+
+        vm.SwitchToDarkThemeCommand.Execute().Subscribe();
+        Assert.Equal(ThemeVariant.Dark, Application.Current.ActualThemeVariant);
+        Assert.True(vm.Themes.Single(t => t.Name == MainViewModel.DarkTheme).IsSelected);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void Changing_language_changes_localized_texts()
+    {
+        var (window, vm) = ShowMainWindow();
+        var themeItem = window.GetLogicalDescendants().OfType<MenuItem>()
+            .Single(m => m.ItemsSource == vm.Themes);
+        var english = themeItem.Header as string;
+
+        vm.ChangeLanguageCommand.Execute("zh-CN").Subscribe();
+        Dispatcher.UIThread.RunJobs();
+        var chinese = themeItem.Header as string;
+        vm.ChangeLanguageCommand.Execute("en-US").Subscribe();
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Equal(LocalizationManager.Localizer["Theme"], themeItem.Header);
+        Assert.NotEqual(english, chinese);
+        Assert.False(string.IsNullOrEmpty(chinese));
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void About_opens_in_the_main_dialog_host_and_closes()
+    {
+        var (window, vm) = ShowMainWindow();
+
+        var done = false;
+        vm.AboutCommand.Execute().Subscribe(_ => done = true);
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(DialogHost.IsDialogOpen("MainDialogHost"));
+        var about = window.GetVisualDescendants().OfType<AboutView>().Single();
+
+        about.FindDescendantOfType<Button>()!.Command!.Execute(null);
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.False(DialogHost.IsDialogOpen("MainDialogHost"));
+        Assert.True(done);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void Number_behaviour_takes_digits_in_range_and_length_only()
+    {
+        var textBox = new TextBox();
+        var behavior = new NumberTextBoxBehavior { Minimum = 0, Maximum = 300, MaxLenght = 3, IsLeadingZeroAllow = false };
+        Interaction.GetBehaviors(textBox).Add(behavior);
+        var window = new Window { Content = textBox };
+        window.Show();
+        textBox.Focus();
+
+        foreach (var key in new[] { "a", "0", "4", "2", "9" })
+            window.KeyTextInput(key);
+        Assert.Equal("42", textBox.Text);
+
+        behavior.Maximum = 100000;
+        window.KeyTextInput("9");
+        window.KeyTextInput("1");
+        Assert.Equal("429", textBox.Text);
+        window.Close();
+    }
+}
