@@ -24,7 +24,7 @@ public class ShellTests
 {
     private static (MainWindow Window, MainViewModel ViewModel) ShowMainWindow()
     {
-        var vm = new MainViewModel(((App)Application.Current!).UserSettings);
+        var vm = LoginFlowTests.NewMain(((App)Application.Current!).UserSettings);
         var window = new MainWindow { DataContext = vm };
         window.Show();
         Dispatcher.UIThread.RunJobs();
@@ -49,7 +49,7 @@ public class ShellTests
 
         vm.SwitchToLightThemeCommand.Execute().Subscribe();
         Assert.Equal(ThemeVariant.Light, Application.Current!.ActualThemeVariant);
-        var restored = new MainViewModel(ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!);
+        var restored = LoginFlowTests.NewMain(ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!);
         Assert.False(restored.IsDarkTheme);
         Assert.True(restored.Themes.Single(t => t.Name == MainViewModel.LightTheme).IsSelected);
 

@@ -1,3 +1,4 @@
+using Talneto.ControlX.UIClient.Service;
 using Talneto.ControlX.UIClient.ViewModels;
 
 namespace Talneto.ControlX.UIClient.Factories;
@@ -16,4 +17,19 @@ public class ServiceSectionFactory(IDictionary<string, Func<ServiceSection>> sec
 		}
 		throw new Exception($"Can't find section named {name}");
 	}
+
+	/// <summary>
+	/// The section names in menu order.
+	/// </summary>
+	public IEnumerable<string> Names => sectionFactories.Keys;
+
+	/// <summary>
+	/// The sections of one opened controller service, in menu order. Each section adds one line,
+	/// e.g. ["Devices"] = () => ActivatorUtilities.CreateInstance&lt;DevicesSectionViewModel&gt;(services, service),
+	/// which passes the service and takes the rest (SnackbarService, IUpdateChecker, …) from the app's services.
+	/// </summary>
+	public static ServiceSectionFactory ForService(ControlXService service, IServiceProvider services) =>
+		new(new Dictionary<string, Func<ServiceSection>>
+		{
+		});
 }

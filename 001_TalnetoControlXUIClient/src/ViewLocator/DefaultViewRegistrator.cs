@@ -17,6 +17,9 @@ public class DefaultViewRegistrator:IViewRegistrator
     {
         // Keys are full type names, and a type registered twice keeps only its first factory.
         // The entries of the other screens come back with the issues that build their view models.
+        viewLocator.AddView<LoginViewModel>(() => new LoginView());
+        viewLocator.AddView<SelectServiceViewModel>(() => new SelectServiceView());
+        viewLocator.AddView<MainServiceViewModel>(() => new MainServiceView());
         viewLocator.AddView<AboutWindowViewModel>(() => new AboutView());
     }
 }

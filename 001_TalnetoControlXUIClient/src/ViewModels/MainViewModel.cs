@@ -1,9 +1,14 @@
 using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Styling;
+using Avalonia.Threading;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
+using Talneto.ControlX.UIClient.Factories;
 using Talneto.ControlX.UIClient.LayoutManager;
+using Talneto.ControlX.UIClient.Service;
+using Talneto.ControlX.UIClient.Service.Common;
+using Talneto.ControlX.UIClient.Service.Interfaces;
 using Talneto.ControlX.UIClient.Settings;
 using Talneto.ControlX.UIClient.Utils.PlatformProviders;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
@@ -29,6 +34,11 @@ public partial class MainViewModel : ViewModelBase
     public static readonly IReadOnlyList<string> LanguageNames = ["en-US", "zh-CN"];
 
     private readonly UserSettings _userSettings;
+    private readonly IClientService _clientService;
+    private readonly IServiceProvider _services;
+    private readonly LoginViewModel _login;
+    private SelectServiceViewModel? _selectService;
+    private LoginOptions? _loginOptions;
 
     /// <summary>
     /// The page shown under the bar, found through the view locator.
@@ -39,14 +49,38 @@ public partial class MainViewModel : ViewModelBase
     [Reactive] private bool _isRememberMe;
     [Reactive] private bool _isLogined;
 
-    public MainViewModel(UserSettings userSettings)
+    public MainViewModel(UserSettings userSettings, IClientService clientService, IServiceProvider services)
     {
         _userSettings = userSettings;
+        _clientService = clientService;
+        _services = services;
 
         Themes = ThemeNames.Select(name => new MenuOptionViewModel(name)).ToList();
         Languages = LanguageNames.Select(name => new MenuOptionViewModel(name)).ToList();
         ApplyTheme(userSettings.CurrentTheme);
         MarkSelected();
+
+        _login = new LoginViewModel(clientService, options =>
+        {
+            _loginOptions = options;
+            SaveRememberedLogin();
+        });
+        // "Remember me" fills the login fields from the last run.
+        if (userSettings.RememberedLogin is { } remembered)
+        {
+            _login.Fill(remembered);
+            IsRememberMe = true;
+        }
+        this.WhenAnyValue(viewModel => viewModel.IsRememberMe).Skip(1).Subscribe(_ => SaveRememberedLogin());
+        ContentViewModel = _login;
+
+        // Login state changes on MQTT threads too (a lost connection); the pages change on the UI thread.
+        Observable.FromEventPattern<bool>(handler => clientService.LoginedChanged += handler,
+                handler => clientService.LoginedChanged -= handler)
+            .ObserveOn(new AvaloniaSynchronizationContext())
+            .Select(e => Observable.FromAsync(() => OnLoginedChanged(e.EventArgs)))
+            .Concat()
+            .Subscribe();
     }
 
     public IReadOnlyList<MenuOptionViewModel> Themes { get; }
@@ -61,13 +95,53 @@ public partial class MainViewModel : ViewModelBase
     private IObservable<bool> CanUseService => this.WhenAnyValue(viewModel => viewModel.IsLogined);
 
     [ReactiveCommand(CanExecute = nameof(CanUseService))]
-    private void SelectService()
+    private async Task SelectService()
     {
+        await LeaveService();
+        ContentViewModel = _selectService;
     }
 
     [ReactiveCommand(CanExecute = nameof(CanUseService))]
-    private void Logout()
+    private async Task Logout()
     {
+        await LeaveService();
+        await _clientService.Logout();
+    }
+
+    private async Task OnLoginedChanged(bool isLogined)
+    {
+        IsLogined = isLogined;
+        await LeaveService();
+        _selectService?.Dispose();
+        _selectService = isLogined ? new SelectServiceViewModel(_clientService, OpenService) : null;
+        if (!isLogined)
+            _login.Message = string.Empty;
+        ContentViewModel = isLogined ? _selectService : _login;
+    }
+
+    private void OpenService(ControlXServiceDescriptor descriptor, ControlXService service) =>
+        ContentViewModel = new MainServiceViewModel(service, descriptor, _clientService, _loginOptions ?? new LoginOptions(),
+            ServiceSectionFactory.ForService(service, _services));
+
+    /// <summary>
+    /// Stops the open service screen, if one is shown.
+    /// </summary>
+    private async Task LeaveService()
+    {
+        if (ContentViewModel is MainServiceViewModel serviceScreen)
+        {
+            ContentViewModel = null;
+            await serviceScreen.Leave();
+        }
+    }
+
+    /// <summary>
+    /// The login fields are kept (in the user settings file only) while "Remember me" is on.
+    /// </summary>
+    private void SaveRememberedLogin()
+    {
+        _userSettings.RememberedLogin = IsRememberMe ? _loginOptions : null;
+        ControlXClientStorage.SaveObject(_userSettings, UserSettingsKey);
     }
 
     [ReactiveCommand]

@@ -12,18 +12,9 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Rendering;
 using Avalonia.Threading;
-using ControlX.UIClient.Libraries.Tools;
-using ControlX.UIClient.Models;
-using ControlX.UIClient.Services;
-using ControlX.UIClient.Services.Messages;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Entities;
-using Talneto.ControlX.Common.Configuration;
-using Talneto.ControlX.Common.Constants;
 using Talneto.ControlX.UIClient.Services;
-using LocalizationService;
-using LocalizationService.Constants;
-using LocalizationService.Services;
 using Material.Colors;
 using Material.Icons;
 using Material.Icons.Avalonia;
@@ -55,7 +46,7 @@ public partial class MainServiceView : ReactiveUserControl<MainServiceViewModel>
             Bindings =
             {
                 new Binding(),
-                new Binding { ElementName = "fict", Path = "Text" }
+                new Binding { Source = fict, Path = "Text" }
             }
         });
 
@@ -80,9 +71,9 @@ public partial class MainServiceView : ReactiveUserControl<MainServiceViewModel>
             Opacity = 0.8,
             Margin = new Thickness(22, 0, 0, 0)
         };
-        // "!!Badge" negates twice, turning the bound value into a boolean, so the badge shows only
-        // when Badge is truthy; a zero or null count hides it.
-        badge.Bind(Visual.IsVisibleProperty, new Binding("!!Badge"));
+        // "!!NotifyCount" negates twice, turning the bound value into a boolean, so the badge shows
+        // only when NotifyCount is truthy; a zero count hides it.
+        badge.Bind(Visual.IsVisibleProperty, new Binding("!!NotifyCount"));
         // DockPanel.SetDock has no effect while the parent is a Grid; it matters only if this
         // badge is moved into a DockPanel.
         DockPanel.SetDock(badge, Dock.Right);
@@ -105,7 +96,7 @@ public partial class MainServiceView : ReactiveUserControl<MainServiceViewModel>
             VerticalAlignment = VerticalAlignment.Center,
             HorizontalAlignment = HorizontalAlignment.Center
         };
-        badgeText.Bind(TextBlock.TextProperty, new Binding("Badge"));
+        badgeText.Bind(TextBlock.TextProperty, new Binding("NotifyCount"));
         badgeText.Bind(TextBlock.ForegroundProperty, badgeText.GetResourceObservable("MaterialPrimaryForegroundBrush"));
         badgeText.Classes.Add("Caption");
         badge.Children.Add(badgeText);
@@ -184,6 +175,6 @@ public partial class MainServiceView : ReactiveUserControl<MainServiceViewModel>
 
     private IDataTemplate CreatePlayerTaskTemplate()
     {
-        return new FuncDataTemplate<PlayerTaskViewModel>((_, _) => BuildPlayerTaskContent());
+        return new FuncDataTemplate<PlayerTaskViewModel>((_, _) => BuildServiceRow());
     }
 }

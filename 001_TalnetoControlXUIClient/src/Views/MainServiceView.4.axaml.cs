@@ -11,9 +11,7 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using Talneto.ControlX.Common;
-using Talneto.ControlX.Service;
 using Talneto.ControlX.UIClient.LayoutManager;
-using Talneto.ControlX.UIClient.Services.Service;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.LocalizationService.Core.Localization;
 using Material.Styles.Controls;
@@ -27,7 +25,7 @@ public partial class MainServiceView : ReactiveUI.Avalonia.ReactiveUserControl<M
     /// docked bottom, then logo and underline dock top, and the section list is added last so it
     /// fills the remaining space.
     /// </summary>
-    private Control BuildServicePanel(IServiceProvider serviceProvider)
+    private Control BuildServicePanel()
     {
         var root = new DockPanel();
         // Every control in the panel inherits this, so the whole panel is disabled while
@@ -72,9 +70,9 @@ public partial class MainServiceView : ReactiveUI.Avalonia.ReactiveUserControl<M
         togglePanel.Children.Add(simpleGrid);
         // The markup extension may return either a binding or a plain value, so SetMarkupValue
         // decides whether to bind or set.
-        SetMarkupValue(simpleGrid, Visual.IsVisibleProperty, new LayoutManagerExtension("IsSimpleMode").ProvideValue(serviceProvider));
-        simpleGrid.Children.Add(CreateStateLabel(serviceProvider, "Multiplayer", "IsMultiplayerEnabled", 0));
-        simpleGrid.Children.Add(CreateStateLabel(serviceProvider, "Scheduler", "IsSchedulerEnabled", 1));
+        SetMarkupValue(simpleGrid, Visual.IsVisibleProperty, new Binding("IsSimpleMode") { Source = LayoutManagerCoreViewModel.Instance });
+        simpleGrid.Children.Add(CreateStateLabel("Multiplayer", "IsMultiplayerEnabled", 0));
+        simpleGrid.Children.Add(CreateStateLabel("Scheduler", "IsSchedulerEnabled", 1));
         simpleGrid.Children.Add(CreateStateIndicator("IsMultiplayerEnabled", 0));
         simpleGrid.Children.Add(CreateStateIndicator("IsSchedulerEnabled", 1));
 
@@ -87,9 +85,9 @@ public partial class MainServiceView : ReactiveUI.Avalonia.ReactiveUserControl<M
         togglePanel.Children.Add(fullGrid);
         // Same source as the compact grid but negated, so exactly one of the two grids is visible
         // at a time.
-        SetMarkupValue(fullGrid, Visual.IsVisibleProperty, new LayoutManagerExtension("IsSimpleMode") { Converter = BoolConverters.Not }.ProvideValue(serviceProvider));
-        fullGrid.Children.Add(CreateStateLabel(serviceProvider, "Multiplayer", "IsMultiplayerEnabled", 0));
-        fullGrid.Children.Add(CreateStateLabel(serviceProvider, "Scheduler", "IsSchedulerEnabled", 1));
+        SetMarkupValue(fullGrid, Visual.IsVisibleProperty, new Binding("IsSimpleMode") { Source = LayoutManagerCoreViewModel.Instance, Converter = BoolConverters.Not });
+        fullGrid.Children.Add(CreateStateLabel("Multiplayer", "IsMultiplayerEnabled", 0));
+        fullGrid.Children.Add(CreateStateLabel("Scheduler", "IsSchedulerEnabled", 1));
         fullGrid.Children.Add(CreateStateToggle("IsMultiplayerEnabled", "ToggleMultiplayerCommand", 0));
         fullGrid.Children.Add(CreateStateToggle("IsSchedulerEnabled", "ToggleSchedulerCommand", 1));
 
@@ -129,10 +127,11 @@ public partial class MainServiceView : ReactiveUI.Avalonia.ReactiveUserControl<M
         return root;
     }
 
-    private static TextBlock CreateStateLabel(IServiceProvider serviceProvider, string textKey, string stateProperty, int row)
+    private static TextBlock CreateStateLabel(string textKey, string stateProperty, int row)
     {
         var label = new TextBlock();
-        SetMarkupValue(label, TextBlock.TextProperty, new LocalizeExtension(textKey).ProvideValue(serviceProvider));
+        // The localization binding is built without any service from the provider.
+        SetMarkupValue(label, TextBlock.TextProperty, new LocalizeExtension(textKey).ProvideValue(null!));
         Grid.SetRow(label, row);
         Grid.SetColumn(label, 0);
         label.Classes.Add("right");

@@ -72,7 +72,7 @@ namespace Talneto.ControlX.UIClient.Views {
                 {
                     var __ret_3 = new global::Avalonia.Controls.TextBlock();
                     var __binding_2 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension{
-                        Path = new global::Avalonia.Data.CompiledBindingPathBuilder().Property(new global::Avalonia.Data.Core.ClrPropertyInfo("Name", (o) => ((global::Talneto.ControlX.UIClient.ViewModels.SectionViewModelBase)o).Name, null, typeof(string)), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build(),
+                        Path = new global::Avalonia.Data.CompiledBindingPathBuilder().Property(new global::Avalonia.Data.Core.ClrPropertyInfo("Header", (o) => ((global::Talneto.ControlX.UIClient.ViewModels.ServiceSection)o).Header, null, typeof(string)), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build(),
                     };
                     __ret_3.Bind(global::Avalonia.Controls.TextBlock.TextProperty, __binding_2);
                     __ret_3.Classes.Add("Subtitle2");
@@ -85,7 +85,7 @@ namespace Talneto.ControlX.UIClient.Views {
                     var __binding_3 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension{
                         // The double negation turns the count into a boolean, so a zero count
                         // hides the badge and a non-zero count shows it.
-                        Path = new global::Avalonia.Data.CompiledBindingPathBuilder().Not().Not().Property(new global::Avalonia.Data.Core.ClrPropertyInfo("BadgeCount", (o) => ((global::Talneto.ControlX.UIClient.ViewModels.SectionViewModelBase)o).BadgeCount, null, typeof(int?)), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build(),
+                        Path = new global::Avalonia.Data.CompiledBindingPathBuilder().Not().Not().Property(new global::Avalonia.Data.Core.ClrPropertyInfo("NotifyCount", (o) => ((global::Talneto.ControlX.UIClient.ViewModels.ServiceSection)o).NotifyCount, null, typeof(int)), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build(),
                     };
                     __ret_4.Bind(global::Avalonia.Visual.IsVisibleProperty, __binding_3);
                     __ret_4.VerticalAlignment = global::Avalonia.Layout.VerticalAlignment.Center;
@@ -108,7 +108,7 @@ namespace Talneto.ControlX.UIClient.Views {
                         // it.
                         var __ret_6 = new global::Avalonia.Controls.TextBlock();
                         var __binding_5 = new global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindingExtension{
-                            Path = new global::Avalonia.Data.CompiledBindingPathBuilder().Property(new global::Avalonia.Data.Core.ClrPropertyInfo("BadgeCount", (o) => ((global::Talneto.ControlX.UIClient.ViewModels.SectionViewModelBase)o).BadgeCount, null, typeof(int?)), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build(),
+                            Path = new global::Avalonia.Data.CompiledBindingPathBuilder().Property(new global::Avalonia.Data.Core.ClrPropertyInfo("NotifyCount", (o) => ((global::Talneto.ControlX.UIClient.ViewModels.ServiceSection)o).NotifyCount, null, typeof(int)), global::Avalonia.Markup.Xaml.MarkupExtensions.CompiledBindings.PropertyInfoAccessorFactory.CreateInpcPropertyAccessor).Build(),
                         };
                         __ret_6.Bind(global::Avalonia.Controls.TextBlock.TextProperty, __binding_5);
                         __ret_6.Bind(global::Avalonia.Controls.TextBlock.ForegroundProperty, __ret_6.GetResourceObservable("MaterialPrimaryForegroundBrush"));
@@ -123,7 +123,7 @@ namespace Talneto.ControlX.UIClient.Views {
             }
             public static object Build_5(global::System.IServiceProvider serviceProvider) {
                 return new global::Avalonia.Controls.Templates.FuncDataTemplate<global::Talneto.ControlX.UIClient.ViewModels.ServiceSection>(
-                    (section, scope) => (global::Avalonia.Controls.Control)Build_6(serviceProvider));
+                    (section, scope) => (global::Avalonia.Controls.Control)FindRootView(serviceProvider).BuildSectionContent());
             }
         }
     }

@@ -13,8 +13,6 @@ public partial class MainServiceView : ReactiveUserControl<ViewModels.MainServic
 {
     private const MaterialIconKind IndicatorIconKind = (MaterialIconKind)255;
 
-    public MainServiceView() => InitializeComponent();
-
     /// <summary>
     /// Builds one row from code. Its bindings have no source, so they resolve against the row's
     /// DataContext, which must expose Name, IsActive, Level, SetZeroCommand and SetHundredCommand.
@@ -83,6 +81,6 @@ public partial class MainServiceView : ReactiveUserControl<ViewModels.MainServic
         return grid;
     }
 
-    private static IDataTemplate CreateServiceTemplate() =>
-        new FuncDataTemplate<ViewModels.MainServiceViewModel>((_, _) => BuildServiceContent());
+    private IDataTemplate CreateServiceTemplate() =>
+        new FuncDataTemplate<ViewModels.MainServiceViewModel>((_, _) => BuildServicePanel());
 }

@@ -1,0 +1,147 @@
+using System.Reactive.Linq;
+using Avalonia.Headless.XUnit;
+using ControlXController;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Abstractions;
+using Talneto.ControlX.UIClient.Service;
+using Talneto.ControlX.UIClient.Settings;
+using Talneto.ControlX.UIClient.Snackbar;
+using Talneto.ControlX.UIClient.Utils.PlatformProviders;
+using Talneto.ControlX.UIClient.ViewModels;
+using Talneto.LocalizationService.Core.Localization;
+
+namespace ControlX.Tests;
+
+/// <summary>Log in, pick the service, work its switches and log out, through the app's view models against the stand-in.</summary>
+public class LoginFlowTests : IAsyncLifetime
+{
+    private ControllerHost _host = null!;
+    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
+
+    public async ValueTask InitializeAsync() => _host = await ControllerHost.StartAsync(new ControllerOptions());
+
+    public async ValueTask DisposeAsync()
+    {
+        await _client.Logout();
+        await _host.DisposeAsync();
+    }
+
+    /// <summary>A main view model with a client that is never logged in (for the shell's tests).</summary>
+    internal static MainViewModel NewMain(UserSettings settings) =>
+        NewMain(new MqttClientService(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance), settings);
+
+    internal static MainViewModel NewMain(MqttClientService client, UserSettings? settings = null) =>
+        new(settings ?? new UserSettings(), client, new ServiceCollection().AddSingleton<SnackbarService>().BuildServiceProvider());
+
+    internal static async Task<SelectServiceViewModel> LogIn(MainViewModel main, int port, string password = "cx")
+    {
+        var login = Assert.IsType<LoginViewModel>(main.ContentViewModel);
+        login.Host = "127.0.0.1";
+        login.Port = port;
+        login.Username = "cx";
+        login.Password = password;
+        await login.LoginCommand.Execute();
+        await TestWait.Until(() => main.ContentViewModel is SelectServiceViewModel select
+                                   && select.Services.Any(s => s.Name == "hall" && s.ServiceName == "Main hall"));
+        return (SelectServiceViewModel)main.ContentViewModel!;
+    }
+
+    internal static async Task<MainServiceViewModel> Open(MainViewModel main, SelectServiceViewModel select)
+    {
+        await select.OpenServiceCommand.Execute(select.Services.Single(s => s.Name == "hall"));
+        return Assert.IsType<MainServiceViewModel>(main.ContentViewModel);
+    }
+
+    [AvaloniaFact]
+    public async Task Login_lists_the_stand_ins_service()
+    {
+        var main = NewMain(_client);
+        var select = await LogIn(main, _host.TcpPort);
+
+        Assert.True(main.IsLogined);
+        Assert.Equal("1.0.0-standin", select.Services.Single().VersionControlX);
+    }
+
+    [AvaloniaFact]
+    public async Task Wrong_password_shows_the_refusal_and_an_empty_host_is_refused()
+    {
+        var main = NewMain(_client);
+        var login = Assert.IsType<LoginViewModel>(main.ContentViewModel);
+        login.Username = "cx";
+        await login.LoginCommand.Execute();
+        Assert.Equal(LocalizationManager.Localizer["LoginFieldsEmpty"], login.Message);
+
+        login.Host = "127.0.0.1";
+        login.Port = _host.TcpPort;
+        login.Password = "wrong";
+        await login.LoginCommand.Execute();
+
+        Assert.Equal(LocalizationManager.Localizer["LoginBadUsernameOrPassword"], login.Message);
+        Assert.Same(login, main.ContentViewModel);
+        Assert.False(main.IsLogined);
+    }
+
+    [AvaloniaFact]
+    public async Task Opened_service_shows_version_and_switch_states()
+    {
+        var main = NewMain(_client);
+        var screen = await Open(main, await LogIn(main, _host.TcpPort));
+
+        Assert.Equal("1.0.0-standin", screen.Version);
+        Assert.Equal($"mqtt://127.0.0.1:{_host.TcpPort}", screen.ServiceUrl);
+        Assert.Equal("cx", screen.UserEmail);
+        Assert.Equal("Main hall", screen.Title);
+        Assert.False(screen.IsMultiplayerEnabled);
+        Assert.False(screen.IsSchedulerEnabled);
+        await TestWait.Until(() => screen.IsInActiveSession && screen.LastErrorText != "" && screen.MemoryUsage != "");
+    }
+
+    [AvaloniaFact]
+    public async Task Scheduler_and_player_switches_round_trip_through_the_stand_in()
+    {
+        var main = NewMain(_client);
+        var screen = await Open(main, await LogIn(main, _host.TcpPort));
+
+        await screen.ToggleSchedulerCommand.Execute(true);
+        await screen.ToggleMultiplayerCommand.Execute(true);
+        await TestWait.Until(() => screen.IsSchedulerEnabled && screen.IsMultiplayerEnabled);
+        Assert.True(_host.Controller.SchedulerOn);
+        Assert.Equal(1, _host.Controller.DmxState);
+
+        await screen.ToggleSchedulerCommand.Execute(false);
+        await TestWait.Until(() => !screen.IsSchedulerEnabled);
+        Assert.False(_host.Controller.SchedulerOn);
+    }
+
+    [AvaloniaFact]
+    public async Task Select_service_returns_to_the_list_and_logout_to_the_login_page()
+    {
+        var main = NewMain(_client);
+        var select = await LogIn(main, _host.TcpPort);
+        await Open(main, select);
+
+        await main.SelectServiceCommand.Execute();
+        Assert.Same(select, main.ContentViewModel);
+
+        await main.LogoutCommand.Execute();
+        await TestWait.Until(() => main.ContentViewModel is LoginViewModel && !main.IsLogined);
+    }
+
+    [AvaloniaFact]
+    public async Task Remember_me_fills_the_login_fields_at_the_next_start()
+    {
+        var main = NewMain(_client);
+        main.IsRememberMe = true;
+        await LogIn(main, _host.TcpPort);
+        main.IsRememberMe = false;
+        main.IsRememberMe = true;
+
+        var next = NewMain(_client, ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey));
+        var login = Assert.IsType<LoginViewModel>(next.ContentViewModel);
+        Assert.True(next.IsRememberMe);
+        Assert.Equal(("127.0.0.1", _host.TcpPort, "cx"), (login.Host, login.Port, login.Username));
+
+        next.IsRememberMe = false;
+        Assert.Null(ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!.RememberedLogin);
+    }
+}
