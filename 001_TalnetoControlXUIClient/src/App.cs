@@ -99,9 +99,9 @@ namespace Talneto.ControlX.UIClient
             // Maximum is bound through the nearest NumericUpDown ancestor, and Minimum below
             // through the template binding. Both bounds feed the digits-only behaviour, so typed
             // input stays within the field's range.
-            numberOnlyBehavior.Bind(NumberTextBoxBehavior.MaximumProperty, new Binding("Maximum")
+            numberOnlyBehavior.Bind(NumberTextBoxBehavior.MaximumProperty, new Binding("TemplatedParent.Maximum")
             {
-                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(NumericUpDown) }
+                Source = textBox
             });
             numberOnlyBehavior[~NumberTextBoxBehavior.MinimumProperty] = new TemplateBinding(NumericUpDown.MinimumProperty);
             behaviors.Add(numberOnlyBehavior);

@@ -5,7 +5,10 @@
 //                                        and devices, and it is re-published when one of them changes
 //   .../ccx/project/coordinates/on       text -> Coordinates, project re-published
 //   .../ccx/project/description/on       text -> Description, project re-published
-//   .../ccx/project/lcad_info            retained gzip (ContentType "zip") of JSON ProjectComposeDto {Rasters, Universes}
+//   .../ccx/project/lcad_info            retained gzip (ContentType "zip") of JSON ProjectComposeDto {Rasters, Universes};
+//                                        each raster carries one lamp per footprint cell: raster 1 RGB lamps on
+//                                        universe 1, raster 2 RGB lamps on universe 2, raster 3 white lamps on
+//                                        universe 3 (universe 4 has none)
 //   .../ccx/project/universes/<uid>/on   keep-alive from the client (about every second); while it keeps coming
 //                                        (up to KeepAlive after the last one) the universe's 512 channel values
 //                                        are published, not retained, as raw bytes on .../universes/<uid>/data
@@ -56,9 +59,9 @@ public sealed class ProjectSimulation : IControllerComponent, IAsyncDisposable
     {
         Rasters =
         [
-            new RasterDto { Id = 1, Width = 8, Height = 4, Footprint = Cells(8, 4, (_, _) => true) },
-            new RasterDto { Id = 2, Width = 10, Height = 6, Footprint = Cells(10, 6, (c, r) => r == 0 || r == 5 || c == 0 || c == 9) },
-            new RasterDto { Id = 3, Width = 16, Height = 2, Footprint = Cells(16, 2, (c, r) => (c + r) % 2 == 0) },
+            new RasterDto { Id = 1, Width = 8, Height = 4, Footprint = Cells(8, 4, (_, _) => true), Lamps = Lamps(1, 32, 1, Rgb) },
+            new RasterDto { Id = 2, Width = 10, Height = 6, Footprint = Cells(10, 6, (c, r) => r == 0 || r == 5 || c == 0 || c == 9), Lamps = Lamps(101, 28, 2, Rgb) },
+            new RasterDto { Id = 3, Width = 16, Height = 2, Footprint = Cells(16, 2, (c, r) => (c + r) % 2 == 0), Lamps = Lamps(201, 16, 3, [ControlXColorCodes.White]) },
         ],
         Universes = [new UniverseDto { UId = 1 }, new UniverseDto { UId = 2 }, new UniverseDto { UId = 3 }, new UniverseDto { UId = 4 }],
     };
@@ -148,14 +151,23 @@ public sealed class ProjectSimulation : IControllerComponent, IAsyncDisposable
         }
     }
 
-    /// <summary>512 channel values: a ramp that moves along the universe each frame.</summary>
+    /// <summary>512 channel values: a saw pattern that moves along the universe each frame.</summary>
     private static byte[] Frame(int uid, int frame)
     {
         var data = new byte[512];
         for (var i = 0; i < data.Length; i++)
-            data[i] = (byte)((i * 4 + frame * 16 + uid * 40) % 256);
+            data[i] = (byte)((i * 29 + frame * 16 + uid * 40) % 256);
         return data;
     }
+
+    private static readonly List<ControlXColorCodes> Rgb = [ControlXColorCodes.Red, ControlXColorCodes.Green, ControlXColorCodes.Blue];
+
+    /// <summary>count one-pixel lamps side by side on universe uid from address 0, ids from firstId.</summary>
+    private static List<LampDto> Lamps(int firstId, int count, int uid, List<ControlXColorCodes> colors) =>
+        Enumerable.Range(0, count).Select(i => new LampDto
+        {
+            Id = firstId + i, PixelsCount = 1, UniverseId = uid, Address = i * colors.Count, PixelColors = colors,
+        }).ToList();
 
     /// <summary>Footprint values of the cells where used(column, row) holds: column in the low 16 bits, row above.</summary>
     private static List<int> Cells(int width, int height, Func<int, int, bool> used)

@@ -49,6 +49,9 @@ public sealed class SettingsSimulation : IControllerComponent
 
     public ClientConfigDto Config { get; private set; } = new();
 
+    /// <summary>How long the GetAvailableIps RPC waits before it answers (zero: at once).</summary>
+    public TimeSpan AvailableIpsDelay { get; set; }
+
     /// <summary>The current value text of sync, broadcast, ip, partsize or timeout.</summary>
     public string this[string name] => _values[name];
 
@@ -113,6 +116,8 @@ public sealed class SettingsSimulation : IControllerComponent
     {
         if (string.IsNullOrEmpty(request.ResponseTopic))
             return;
+        if (AvailableIpsDelay > TimeSpan.Zero)
+            await Task.Delay(AvailableIpsDelay);
         await _link.PublishAsync(new MqttApplicationMessageBuilder()
             .WithTopic(request.ResponseTopic)
             .WithPayload(JsonSerializer.Serialize(AvailableIps(), _link.Json))

@@ -31,7 +31,8 @@ public class LoginFlowTests : IAsyncLifetime
         NewMain(new MqttClientService(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance), settings);
 
     internal static MainViewModel NewMain(MqttClientService client, UserSettings? settings = null) =>
-        new(settings ?? new UserSettings(), client, new ServiceCollection().AddSingleton<SnackbarService>().BuildServiceProvider());
+        new(settings ?? new UserSettings(), client, new ServiceCollection().AddSingleton<SnackbarService>()
+            .AddSingleton<Talneto.ControlX.UIClient.ViewModels.Utils.IUpdateChecker, Talneto.ControlX.UIClient.ViewModels.Utils.FakeUpdateChecker>().BuildServiceProvider());
 
     internal static async Task<SelectServiceViewModel> LogIn(MainViewModel main, int port, string password = "cx")
     {
@@ -90,7 +91,7 @@ public class LoginFlowTests : IAsyncLifetime
         Assert.Equal("1.0.0-standin", screen.Version);
         Assert.Equal($"mqtt://127.0.0.1:{_host.TcpPort}", screen.ServiceUrl);
         Assert.Equal("cx", screen.UserEmail);
-        Assert.Equal("Main hall", screen.Title);
+        Assert.Equal("Main hall", screen.ServiceName);
         Assert.False(screen.IsMultiplayerEnabled);
         Assert.False(screen.IsSchedulerEnabled);
         await TestWait.Until(() => screen.IsInActiveSession && screen.LastErrorText != "" && screen.MemoryUsage != "");

@@ -41,7 +41,7 @@ public class MainServiceViewTests : IAsyncLifetime
         var texts = view.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
         Assert.Contains(screen.Version, texts);
         Assert.Contains(screen.ServiceUrl, texts);
-        Assert.Contains("Main hall", texts);
+        Assert.Contains(screen.Title, texts);
         Assert.True(view.IsEnabled);
 
         // Simple mode swaps the switches for On/Off texts.

@@ -80,7 +80,7 @@ public class ShellTests
     }
 
     [AvaloniaFact]
-    public void About_opens_in_the_main_dialog_host_and_closes()
+    public async Task About_opens_in_the_main_dialog_host_and_closes()
     {
         var (window, vm) = ShowMainWindow();
 
@@ -94,7 +94,7 @@ public class ShellTests
         Dispatcher.UIThread.RunJobs();
 
         Assert.False(DialogHost.IsDialogOpen("MainDialogHost"));
-        Assert.True(done);
+        await TestWait.Until(() => done);
         window.Close();
     }
 

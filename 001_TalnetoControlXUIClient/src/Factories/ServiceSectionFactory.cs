@@ -31,5 +31,15 @@ public class ServiceSectionFactory(IDictionary<string, Func<ServiceSection>> sec
 	public static ServiceSectionFactory ForService(ControlXService service, IServiceProvider services) =>
 		new(new Dictionary<string, Func<ServiceSection>>
 		{
+			["Dashboard"] = () => new DashboardViewModel(service),
+			["Actions"] = () => new ViewModels.Sections.ActionsSectionViewModel(service),
+			["Universes"] = () => new UniversesSectionViewModel(service),
+			["Rasters"] = () => new RastersSectionViewModel(service),
+			["Devices"] = () => Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<DevicesSectionViewModel>(services, service),
+			["Scheduler"] = () => Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<ViewModels.Sections.Schedulers.SchedulerSectionViewModel>(services, service),
+			["History"] = () => new HistoryManagerViewModel(service),
+			["ServiceMode"] = () => new ViewModels.Sections.ServiceMode.ServiceModeSectionViewModel(service),
+			["Settings"] = () => Microsoft.Extensions.DependencyInjection.ActivatorUtilities.CreateInstance<SettingsViewModel>(services, service),
+			["ImportExport"] = () => new ViewModels.Sections.ImportExportViewModel(service),
 		});
 }

@@ -1,6 +1,7 @@
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
+using Talneto.ControlX.UIClient.ViewModels.Sections.Schedulers;
 using Talneto.ControlX.UIClient.Views;
 using Talneto.ControlX.UIClient.Views.Controls;
 
@@ -20,6 +21,32 @@ public class DefaultViewRegistrator:IViewRegistrator
         viewLocator.AddView<LoginViewModel>(() => new LoginView());
         viewLocator.AddView<SelectServiceViewModel>(() => new SelectServiceView());
         viewLocator.AddView<MainServiceViewModel>(() => new MainServiceView());
+        viewLocator.AddView<ConfirmRemoveViewModel>(() => new ConfirmRemoveView());
+        viewLocator.AddView<AddDeviceDialogViewModel>(() => new AddDeviceDialogView());
         viewLocator.AddView<AboutWindowViewModel>(() => new AboutView());
+        viewLocator.AddView<UpdateDialogViewModel>(() => new UpdateDialogView());
+        // The view type for this entry is named without the View suffix that the other entries
+        // use.
+        viewLocator.AddView<SelectIpDialogViewModel>(() => new SelectIpDialog());
+        viewLocator.AddView<SettingsViewModel>(() => new SettingsView());
+        viewLocator.AddView<UniversesSectionViewModel>(() => new UniversesSectionView());
+        viewLocator.AddView<DevicesSectionViewModel>(() => new DevicesSectionView());
+        viewLocator.AddView<DeviceViewModel>(() => new DeviceView());
+        viewLocator.AddView<RastersSectionViewModel>(() => new RastersSectionView());
+        viewLocator.AddView<PlayerTaskViewModel>(() => new PlayerTaskView());
+        viewLocator.AddView<ActionsSectionViewModel>(() => new ActionSectionView());
+        // This entry's type has no ViewModel suffix, but it is matched by type name like every
+        // other entry.
+        viewLocator.AddView<ActionsContextMenu>(() => new ActionsContextMenuView());
+        viewLocator.AddView<DashboardViewModel>(() => new DashboardView());
+        viewLocator.AddView<HistoryManagerViewModel>(() => new HistoryManagerView());
+        
+        viewLocator.AddView<SchedulerSectionViewModel>(() => new SchedulerSectionView());
+        viewLocator.AddView<JobsCollectionViewModel>(() => new JobsCollectionView());
+        viewLocator.AddView<TimeTableViewModel>(() => new TimeTableView());
+        viewLocator.AddView<SchedulerJobViewModel>(() => new SchedulerJobView());
+        viewLocator.AddView<TriggerActionsViewModel>(() => new TriggerActionsView());
+        viewLocator.AddView<ViewModels.Sections.ServiceMode.ServiceModeSectionViewModel>(() => new ServiceModeSectionView());
+        viewLocator.AddView<ImportExportViewModel>(() => new ImportExportView());
     }
 }

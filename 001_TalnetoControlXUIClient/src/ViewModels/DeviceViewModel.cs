@@ -91,7 +91,10 @@ public partial class DeviceViewModel : ViewModelBase
         await _controlXService.Update(deviceDto);
     }
 
-    [ReactiveCommand]
+    // Accepting is refused while the edited address fails a validation rule.
+    private IObservable<bool> IsIpValid => ValidationContext.Valid;
+
+    [ReactiveCommand(CanExecute = nameof(IsIpValid))]
     private async Task AcceptEdit()
     {
         // An unchanged address makes no server call.
@@ -113,6 +116,8 @@ public partial class DeviceViewModel : ViewModelBase
     {
         // Empty text means the port has no universe (null).
         static int? Parse(string value) => string.IsNullOrEmpty(value)? null : int.Parse(value);
+        // Text that is not a number restores the saved universe instead of failing in Parse.
+        if (!string.IsNullOrEmpty(port.EditUid) && !int.TryParse(port.EditUid, out _)) { CancelEditPort(port); return; }
 
         var uid = Parse(port.EditUid);
         // This is a nullable comparison, so null against null counts as unchanged and nothing is

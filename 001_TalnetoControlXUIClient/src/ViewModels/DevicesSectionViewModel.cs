@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Avalonia.Threading;
 using DynamicData;
 using DynamicData.Binding;
 using Talneto.ControlX.Data.ProjectDto;
@@ -56,7 +57,7 @@ public partial class DevicesSectionViewModel : ServiceSection
             .Connect()
             .AutoRefresh(x => x.IpAddress)
             .Sort(comparer)
-            .ObserveOn(RxSchedulers.MainThreadScheduler)
+            .ObserveOn(new AvaloniaSynchronizationContext())
             .Bind(out _dynDevices)
             .DisposeMany()
             .Subscribe();
@@ -132,6 +133,8 @@ public partial class DevicesSectionViewModel : ServiceSection
 
     private void OnDevicesChanged(object? sender, CollectionChangedEventArgs<DeviceDto> e)
     {
+        // The service raises this on its MQTT thread; the list and the bound view models change on the UI thread.
+        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnDevicesChanged(sender, e)); return; }
         switch (e.Reason)
         {
             case CollectionChangedReason.Add:

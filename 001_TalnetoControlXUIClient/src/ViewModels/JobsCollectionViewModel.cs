@@ -52,7 +52,7 @@ namespace Talneto.ControlX.UIClient.ViewModels
                 .Connect()
                 .AutoRefresh(x => x.Order)
                 .Sort(SortExpressionComparer<JobViewModel>.Ascending(x => x.Order))
-                .ObserveOn(RxSchedulers.MainThreadScheduler)
+                .ObserveOn(new AvaloniaSynchronizationContext())
                 .Bind(out var jobsSorted)
                 .DisposeMany()
                 .Subscribe();
@@ -65,14 +65,14 @@ namespace Talneto.ControlX.UIClient.ViewModels
                 .AsObservableList()
                 .Connect()
                 .AutoRefresh(x => x.IsSelected)
-                .ObserveOn(RxSchedulers.MainThreadScheduler)
+                .ObserveOn(new AvaloniaSynchronizationContext())
                 .DisposeMany()
                 .Select(x => Jobs.Any(j => j is not null && j.IsSelected));
 
             IsSelected.Subscribe();
 
             // True while a job is held for pasting; PasteJob can only run then.
-            _isClipboard = this.WhenAnyValue(viewModel => viewModel.ClipboardedJob, clipboard => clipboard != null);
+            _isClipboard = this.WhenAnyValue(viewModel => viewModel.ClipboardedJob).Select(clipboard => clipboard != null);
         }
 
         [ReactiveCommand]
@@ -211,14 +211,27 @@ namespace Talneto.ControlX.UIClient.ViewModels
         [ReactiveCommand]
         private async Task CloneJobs()
         {
-            // The loop clears IsSelected on each job it visits while the query filters on
-            // IsSelected. The resulting sequence is not copied first.
-            var jobs = Jobs.Where(x => x.IsSelected);
+            // The loop clears IsSelected on each job it visits, and the pasted copies arrive in
+            // Jobs while it awaits, so the selection is copied first.
+            var jobs = Jobs.Where(x => x.IsSelected).ToList();
 
             foreach (var job in jobs)
             {
                 await PasteCore(job);
                 job.IsSelected = false;
+            }
+        }
+
+        /// <summary>
+        /// Tests a job: the controller runs the actions of its on time now.
+        /// </summary>
+        [ReactiveCommand]
+        private async Task RunJob(JobViewModel jobViewModel)
+        {
+            if (JobsToDto.ToDto(jobViewModel) is SchedulerJobDto job)
+            {
+                await _controlXService.TestActions(job.OnTime.Actions);
+                _snackbarService.Post($"Job '{job.Name}' actions request to test");
             }
         }
 

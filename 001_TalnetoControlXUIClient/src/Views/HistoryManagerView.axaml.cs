@@ -4,6 +4,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using Avalonia.Controls;
+using Avalonia.Threading;
 using ReactiveUI.Avalonia;
 using DynamicData;
 using DynamicData.Binding;
@@ -31,12 +32,11 @@ public partial class HistoryManagerView : ReactiveUserControl<HistoryManagerView
 
                 // Changes are handled on the UI thread because the handler reads control layout;
                 // the subscription ends when the view deactivates.
-                historyMessages.ToObservableChangeSet()
+                d(historyMessages.ToObservableChangeSet()
                     .AsObservableList().Connect()
-                    .ObserveOn(RxSchedulers.MainThreadScheduler)
+                    .ObserveOn(new AvaloniaSynchronizationContext())
                     .Do(CheckMessageContainer)
-                    .Subscribe()
-                    .DisposeWith(d);
+                    .Subscribe());
             }
         });
     }

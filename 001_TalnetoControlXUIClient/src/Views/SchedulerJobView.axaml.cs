@@ -2,6 +2,7 @@ using Avalonia.Controls;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views.Converters;
 using ReactiveUI.Avalonia;
+using ReactiveUI;
 
 namespace Talneto.ControlX.UIClient.Views;
 
@@ -11,7 +12,7 @@ public partial class SchedulerJobView : ReactiveUserControl<SchedulerJobViewMode
     {
         InitializeComponent();
 
-        WhenActivated(disposables =>
+        this.WhenActivated((Action<IDisposable> disposables) =>
         {
             // Focus is requested on activation, once the view is attached and can take it.
             NameBox.Focus();

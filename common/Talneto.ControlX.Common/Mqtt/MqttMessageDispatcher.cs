@@ -212,7 +212,15 @@ public class MqttMessageDispatcher
                 .WithResponseTopic(responseTopic)
                 .WithCorrelationData(correlation.ToByteArray())
                 .Build();
-            await _mqttClient.PublishAsync(request, ct).ConfigureAwait(false);
+            try
+            {
+                await _mqttClient.PublishAsync(request, ct).ConfigureAwait(false);
+            }
+            catch (MQTTnet.Exceptions.MqttCommunicationTimedOutException) when (ct.IsCancellationRequested)
+            {
+                // MQTTnet reports a publish cancelled while it waits for PUBACK as a timeout.
+                throw new OperationCanceledException(ct);
+            }
 
             try
             {

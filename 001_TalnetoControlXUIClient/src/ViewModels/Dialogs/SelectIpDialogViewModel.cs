@@ -3,6 +3,7 @@ using System.Net.NetworkInformation;
 using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using Talneto.ControlX.Data.ServiceDto;
 using Talneto.ControlX.UIClient.Service;
@@ -34,10 +35,10 @@ public partial class SelectIpDialogViewModel : ViewModelBase
         {
             // A failure that escapes the command body would otherwise surface through
             // ThrownExceptions with nobody handling it.
-            GetAvailableIpsCommand.ThrownExceptions.Subscribe(e =>
+            disposables(GetAvailableIpsCommand.ThrownExceptions.Subscribe(e =>
             {
                 OperationResult = LocalizationManager.Localizer["DataReceiveFail"];
-            }).DisposeWith(disposables);
+            }));
             await GetAvailableIpsCommand.Execute();
         });
     }
@@ -72,9 +73,9 @@ public partial class SelectIpDialogViewModel : ViewModelBase
             SelectedLanInfo = LanInfoCollection?.FirstOrDefault();
             OperationResult = reason switch
             {
-                Common.Mqtt.MqttFileExchanger.MqttRpcResponseReason.Ok => LocalizationManager.Localizer["DataReady"],
-                Common.Mqtt.MqttFileExchanger.MqttRpcResponseReason.Cancel => LocalizationManager.Localizer["DataCancel"],
-                Common.Mqtt.MqttFileExchanger.MqttRpcResponseReason.Timeout => LocalizationManager.Localizer["DataTimeout"],
+                Talneto.ControlX.Common.Mqtt.MqttFileExchanger.MqttRpcResponseReason.Ok => LocalizationManager.Localizer["DataReady"],
+                Talneto.ControlX.Common.Mqtt.MqttFileExchanger.MqttRpcResponseReason.Cancel => LocalizationManager.Localizer["DataCancel"],
+                Talneto.ControlX.Common.Mqtt.MqttFileExchanger.MqttRpcResponseReason.Timeout => LocalizationManager.Localizer["DataTimeout"],
                 _ => LocalizationManager.Localizer["DataReceiveFail"]
             };
         }

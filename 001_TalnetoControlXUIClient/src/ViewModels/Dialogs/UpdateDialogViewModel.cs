@@ -22,7 +22,7 @@ public partial class UpdateDialogViewModel : ViewModelBase
         // The dialog message shows the latest version string from the update info.
         Message = updateChecker.GetUpdateInfo().LastVersion;
         // The download starts as soon as the dialog is shown, without the user pressing anything.
-        this.WhenActivated(async disposable =>
+        this.WhenActivated(async (Action<IDisposable> disposable) =>
         {
             await DownloadLatestVersion();
         });

@@ -8,12 +8,17 @@ namespace Talneto.ControlX.UIClient.ViewModels.Utils;
 public class UpdateChecker : IUpdateChecker
 {
 	private const string PathUpdate = "https://cdn.updates-host.example/ControlX.Client/";
+	/// <summary>
+	/// Environment variable naming another update feed (a URL or a local folder made by vpk pack);
+	/// unset or empty keeps PathUpdate.
+	/// </summary>
+	public const string FeedVariable = "CONTROLX_UPDATE_FEED";
 	private readonly UpdateManager _updateManager;
 	private UpdateInfo? _updateInfo;
 
 	public UpdateChecker()
 	{
-		_updateManager = new UpdateManager(PathUpdate);
+		_updateManager = new UpdateManager(Environment.GetEnvironmentVariable(FeedVariable) is { Length: > 0 } feed ? feed : PathUpdate);
 	}
 
 	/// <summary>

@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using Avalonia.Threading;
 using Avalonia.Xaml.Interactivity;
 
 namespace Talneto.ControlX.UIClient.Views.Behaviours;
@@ -43,7 +44,9 @@ public class FlyoutCloseByClick : Behavior<Flyout>
 
     private void OnClick(object? sender, RoutedEventArgs e)
     {
+        // Closing takes the content out of the flyout's tree, and with it the button's command; the
+        // flyout closes after the click has run the command.
         if (IsActive)
-            AssociatedObject?.Hide();
+            Dispatcher.UIThread.Post(() => AssociatedObject?.Hide());
     }
 }

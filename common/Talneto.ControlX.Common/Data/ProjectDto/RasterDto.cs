@@ -13,4 +13,9 @@ public class RasterDto
     public int Height { get; set; }
 
     public List<int>? Footprint { get; set; }
+
+    /// <summary>
+    /// The lamps of the raster, each on its universe and address (for the universe view's colours).
+    /// </summary>
+    public List<LampDto>? Lamps { get; set; }
 }

@@ -10,6 +10,7 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
+using Avalonia.Threading;
 using DynamicData;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
@@ -70,7 +71,7 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 		_footprintCache.Connect()
 			.AutoRefresh(x => x.IsChecked)
 			.Batch(TimeSpan.FromMilliseconds(300))
-			.ObserveOn(RxSchedulers.MainThreadScheduler)
+			.ObserveOn(new AvaloniaSynchronizationContext())
 			.Bind(out _footprintItems)
 			.DisposeMany()
 			.Do(_ =>
@@ -88,6 +89,7 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 				viewModel => viewModel.RangeStart,
 				viewModel => viewModel.RangeLenght)
 			.Throttle(TimeSpan.FromMilliseconds(350))
+			.ObserveOn(new AvaloniaSynchronizationContext())
 			.Do(_ =>
 			{
 				_serviceModeUniverse.Clear();
@@ -194,7 +196,7 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 		RecalculateBuffer();
 
 		// Brushes and the preview bitmap are UI state, so they are updated on the main thread.
-		RxSchedulers.MainThreadScheduler.Schedule(() => { RecalculateData(_outBuffer); });
+		Dispatcher.UIThread.Post(() => { RecalculateData(_outBuffer); });
 
 		_serviceModeUniverse.Update();
 	}
@@ -208,7 +210,7 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 	{
 		base.SetBuffer(buffer);
 
-		RxSchedulers.MainThreadScheduler.Schedule(() => { RecalculateData(buffer); });
+		Dispatcher.UIThread.Post(() => { RecalculateData(buffer); });
 	}
 
 	private void CalculateGradient()

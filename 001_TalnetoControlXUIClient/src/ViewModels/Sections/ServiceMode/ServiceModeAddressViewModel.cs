@@ -1,3 +1,4 @@
+using Avalonia.Media;
 using ReactiveUI.SourceGenerators;
 
 namespace Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
@@ -10,4 +11,10 @@ public partial class ServiceModeAddressViewModel : ViewModelBase
 {
     [Reactive] private int _address;
     [Reactive] private byte _value;
+
+    /// <summary>The colour of the lamp this channel belongs to (overflow preview); null = divider colour.</summary>
+    [Reactive] private IBrush? _brush;
+
+    /// <summary>Picked in the address grid of the by-address and list-selection tasks.</summary>
+    [Reactive] private bool _isSelected;
 }

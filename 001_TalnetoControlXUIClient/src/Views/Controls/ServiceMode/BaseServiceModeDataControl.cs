@@ -13,7 +13,7 @@ public class BaseServiceModeDataControl<TViewModel>
     where TViewModel : class
 {
     public static readonly StyledProperty<bool> DataControlLoadedProperty =
-        AvaloniaProperty.Register<ByAddressDataControl, bool>(nameof(DataControlLoaded), defaultValue: false);
+        AvaloniaProperty.Register<BaseServiceModeDataControl<TViewModel>, bool>(nameof(DataControlLoaded), defaultValue: false);
 
     public bool DataControlLoaded
     {

@@ -1,14 +1,6 @@
 using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.Media;
-using Talneto.ControlX.Data.ArtNet;
-using Talneto.ControlX.Data.Dmx;
-using Talneto.ControlX.Data.DMX;
-using Talneto.ControlX.Data.Entities;
-using Talneto.ControlX.Data.Executer;
-using Talneto.ControlX.Data.Utility.Ui;
-using Talneto.ControlX.Localization;
-using Talneto.ControlX.UIClient.Utility;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
 using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
 using Material.Icons.Avalonia;

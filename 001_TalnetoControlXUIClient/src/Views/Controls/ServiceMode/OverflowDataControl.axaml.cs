@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Markup.Xaml;
 using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
 using ReactiveUI;
@@ -27,7 +28,7 @@ public partial class OverflowDataControl : BaseServiceModeDataControl<OverflowTa
                 {
                     // PropertyChanged may fire on a background thread, and visuals may only be
                     // touched on the UI thread.
-                    RxSchedulers.MainThreadScheduler.Schedule(() =>
+                    Dispatcher.UIThread.Post(() =>
                     {
                         ReceivedData.InvalidateVisual();
                     });
