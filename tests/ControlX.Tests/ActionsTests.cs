@@ -3,10 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Entities;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
@@ -16,35 +12,14 @@ using Talneto.ControlX.UIClient.Views.Converters;
 namespace ControlX.Tests;
 
 /// <summary>The Actions section against the stand-in's groups (Facade, Roof, Garden) through the real view models.</summary>
-public class ActionsTests : IAsyncLifetime
+public class ActionsTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private ControlXService _service = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-
-    public async ValueTask InitializeAsync()
-    {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Username = "cx", Password = "cx"
-        });
-        _service = await _client.CreateControlXService("hall");
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _service.Stop();
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
-
     /// <summary>A section that shows all the stand-in's groups with their scenarios.</summary>
     private async Task<ActionsSectionViewModel> LoadedSection()
     {
-        var section = new ActionsSectionViewModel(_service);
-        var expected = _host.Groups.Groups.Sum(g => g.Actions.Count);
-        await TestWait.Until(() => section.Groups.Count == _host.Groups.Groups.Count
+        var section = new ActionsSectionViewModel(Service);
+        var expected = Host.Groups.Groups.Sum(g => g.Actions.Count);
+        await TestWait.Until(() => section.Groups.Count == Host.Groups.Groups.Count
                                    && section.Groups.Sum(g => g.PlayerTasks.Count) == expected);
         return section;
     }
@@ -77,7 +52,7 @@ public class ActionsTests : IAsyncLifetime
 
         roof.Level = 35;
 
-        await TestWait.Until(() => _host.Groups.Groups[1].Level == 35);
+        await TestWait.Until(() => Host.Groups.Groups[1].Level == 35);
         await Task.Delay(200);
         Assert.Equal(35, roof.Level);
     }
@@ -91,7 +66,7 @@ public class ActionsTests : IAsyncLifetime
         garden.IsEditing = true;
         garden.Name = "Backyard";
         await garden.RenameCommand.Execute();
-        await TestWait.Until(() => _host.Groups.Groups[2].Name == "Backyard");
+        await TestWait.Until(() => Host.Groups.Groups[2].Name == "Backyard");
         Assert.False(garden.IsEditing);
         Assert.Equal("Backyard", garden.Name);
 
@@ -111,7 +86,7 @@ public class ActionsTests : IAsyncLifetime
 
         roof.IsEditing = true;
         roof.Name = "Attic";
-        await _service.UpdateGroupLevel(2, 10);
+        await Service.UpdateGroupLevel(2, 10);
         await TestWait.Until(() => roof.Level == 10);
 
         Assert.Equal("Attic", roof.Name);
@@ -132,7 +107,7 @@ public class ActionsTests : IAsyncLifetime
 
         await added.ClearCommand.Execute();
         await TestWait.Until(() => section.Groups.Count == 3);
-        Assert.DoesNotContain(_host.Groups.Groups, g => g.Id == 4);
+        Assert.DoesNotContain(Host.Groups.Groups, g => g.Id == 4);
     }
 
     [AvaloniaFact]
@@ -151,9 +126,9 @@ public class ActionsTests : IAsyncLifetime
 
         chase.Level = 40;
 
-        await TestWait.Until(() => _host.Groups.Groups[0].Actions[2].Level == 40);
+        await TestWait.Until(() => Host.Groups.Groups[0].Actions[2].Level == 40);
         await chase.SetHundredCommand.Execute();
-        await TestWait.Until(() => _host.Groups.Groups[0].Actions[2].Level == 100 && chase.Level == 100);
+        await TestWait.Until(() => Host.Groups.Groups[0].Actions[2].Level == 100 && chase.Level == 100);
     }
 
     [AvaloniaFact]
@@ -164,7 +139,7 @@ public class ActionsTests : IAsyncLifetime
 
         await facade.MoveDownCommand.Execute(facade.PlayerTasks[0]);
         await TestWait.Until(() => Names(facade).SequenceEqual(["Chase", "Rainbow", "Strobe"]));
-        Assert.Equal(["Chase", "Rainbow", "Strobe"], _host.Groups.Groups[0].Actions.Values.Select(a => a.Name));
+        Assert.Equal(["Chase", "Rainbow", "Strobe"], Host.Groups.Groups[0].Actions.Values.Select(a => a.Name));
         Assert.Equal("Rainbow", facade.ActiveAction?.Name);
 
         await facade.MoveToEndCommand.Execute(facade.PlayerTasks[0]);
@@ -185,7 +160,7 @@ public class ActionsTests : IAsyncLifetime
 
         await TestWait.Until(() => Names(facade).SequenceEqual(["Rainbow", "Strobe"])
                                    && Names(roof).SequenceEqual(["Slow fade", "Sparkle", "Chase"]));
-        Assert.Equal(["Slow fade", "Sparkle", "Chase"], _host.Groups.Groups[1].Actions.Values.Select(a => a.Name));
+        Assert.Equal(["Slow fade", "Sparkle", "Chase"], Host.Groups.Groups[1].Actions.Values.Select(a => a.Name));
         Assert.Equal(2, roof.PlayerTasks[2].GroupId);
     }
 
@@ -194,7 +169,7 @@ public class ActionsTests : IAsyncLifetime
     {
         var group = new GroupViewModel(new() { Id = 1 }, 1);
         var other = new GroupViewModel(new() { Id = 2 }, 2);
-        var task = new PlayerTaskViewModel(new() { GroupId = 1, Idx = 1 }, _service);
+        var task = new PlayerTaskViewModel(new() { GroupId = 1, Idx = 1 }, Service);
         var converter = MoveToGroupEnabledConverter.EnableMoveToGroup;
 
         Assert.Equal(false, converter.Convert([group, task], typeof(bool), null, System.Globalization.CultureInfo.InvariantCulture));
@@ -209,7 +184,7 @@ public class ActionsTests : IAsyncLifetime
         await ((ActionsContextMenu)section.ContextMenu).OffAllScenariosCommand.Execute();
 
         await TestWait.Until(() => section.Groups.SelectMany(g => g.PlayerTasks).All(t => t.Level == 0));
-        Assert.All(_host.Groups.Groups.SelectMany(g => g.Actions.Values), a => Assert.Equal(0, a.Level));
+        Assert.All(Host.Groups.Groups.SelectMany(g => g.Actions.Values), a => Assert.Equal(0, a.Level));
         Assert.All(section.Groups, g => Assert.Null(g.ActiveAction));
     }
 
@@ -221,16 +196,14 @@ public class ActionsTests : IAsyncLifetime
         await ((ActionsContextMenu)section.ContextMenu).SetAllGroupLevelCommand.Execute("0");
 
         await TestWait.Until(() => section.Groups.All(g => g.Level == 0));
-        Assert.All(_host.Groups.Groups, g => Assert.Equal(0, g.Level));
+        Assert.All(Host.Groups.Groups, g => Assert.Equal(0, g.Level));
     }
 
     [AvaloniaFact]
     public async Task The_section_view_loads_with_groups_and_scenarios()
     {
         var section = await LoadedSection();
-        var window = new Window { Content = section, Width = 1200, Height = 800 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(section, 1200, 800);
 
         var view = window.GetVisualDescendants().OfType<ActionSectionView>().Single();
         Assert.Equal(3, view.GetVisualDescendants().OfType<Expander>().Count());

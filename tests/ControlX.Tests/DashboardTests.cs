@@ -1,46 +1,20 @@
 using System.Reactive.Linq;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
 using Talneto.ControlX.Common.MultiplayerDto;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
 
 namespace ControlX.Tests;
 
 /// <summary>The Dashboard against the stand-in: project info, its edits, and the scenarios that play.</summary>
-public class DashboardTests : IAsyncLifetime
+public class DashboardTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private ControlXService _service = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-
-    public async ValueTask InitializeAsync()
-    {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Username = "cx", Password = "cx"
-        });
-        _service = await _client.CreateControlXService("hall");
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _service.Stop();
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
-
     /// <summary>A dashboard that shows the stand-in's project and both playing scenarios.</summary>
     private async Task<DashboardViewModel> LoadedDashboard()
     {
-        var dashboard = new DashboardViewModel(_service);
+        var dashboard = new DashboardViewModel(Service);
         await TestWait.Until(() => dashboard.ProjectInfo.Project != null && dashboard.WorkingScenarios.Count == 2);
         return dashboard;
     }
@@ -49,7 +23,7 @@ public class DashboardTests : IAsyncLifetime
     public async Task Project_info_shows_the_stand_ins_project()
     {
         var info = (await LoadedDashboard()).ProjectInfo;
-        var project = _host.Project.Project;
+        var project = Host.Project.Project;
 
         Assert.Equal(project.Name, info.Project!.Name);
         Assert.Equal(40, info.Project.Fps);
@@ -73,7 +47,7 @@ public class DashboardTests : IAsyncLifetime
         await info.SaveChangesCommand.Execute();
 
         await TestWait.Until(() => info.Project!.Description == "Lights of the town hall");
-        Assert.Equal("Lights of the town hall", _host.Project.Project.Description);
+        Assert.Equal("Lights of the town hall", Host.Project.Project.Description);
         Assert.False(await info.DescriptionChanged.FirstAsync());
         Assert.False(await info.CanSave.FirstAsync());
     }
@@ -82,13 +56,13 @@ public class DashboardTests : IAsyncLifetime
     public async Task Saving_edited_coordinates_round_trips_and_leaves_the_description()
     {
         var info = (await LoadedDashboard()).ProjectInfo;
-        var description = _host.Project.Project.Description;
+        var description = Host.Project.Project.Description;
 
         info.Coordinates = "48.2082,16.3738";
         await info.SaveChangesCommand.Execute();
 
         await TestWait.Until(() => info.Project!.Coordinates == "48.2082,16.3738");
-        Assert.Equal("48.2082,16.3738", _host.Project.Project.Coordinates);
+        Assert.Equal("48.2082,16.3738", Host.Project.Project.Coordinates);
         Assert.Equal(description, info.Description);
         Assert.False(await info.CoordinatesChanged.FirstAsync());
     }
@@ -97,7 +71,7 @@ public class DashboardTests : IAsyncLifetime
     public async Task Undo_restores_the_projects_values()
     {
         var info = (await LoadedDashboard()).ProjectInfo;
-        var project = _host.Project.Project;
+        var project = Host.Project.Project;
 
         info.Coordinates = "somewhere";
         info.Description = "draft";
@@ -115,7 +89,7 @@ public class DashboardTests : IAsyncLifetime
         var info = (await LoadedDashboard()).ProjectInfo;
 
         info.Description = "draft";
-        await _service.SetCoordinates("1,2");
+        await Service.SetCoordinates("1,2");
         await TestWait.Until(() => info.Project!.Coordinates == "1,2");
 
         Assert.Equal("1,2", info.Coordinates);
@@ -153,7 +127,7 @@ public class DashboardTests : IAsyncLifetime
 
         await TestWait.Until(() => dashboard.WorkingScenarios.Count == 1);
         Assert.Equal("Sparkle", dashboard.WorkingScenarios[0].Name);
-        Assert.Equal(0, _host.Groups.Groups[0].Actions[1].Level);
+        Assert.Equal(0, Host.Groups.Groups[0].Actions[1].Level);
     }
 
     [AvaloniaFact]
@@ -161,7 +135,7 @@ public class DashboardTests : IAsyncLifetime
     {
         var dashboard = await LoadedDashboard();
 
-        await _service.Update(new DmxPlayerTaskDto { GroupId = 1, Idx = 3, Level = 100 });
+        await Service.Update(new DmxPlayerTaskDto { GroupId = 1, Idx = 3, Level = 100 });
 
         await TestWait.Until(() => dashboard.WorkingScenarios.Count == 3);
         Assert.Equal(["Rainbow", "Strobe", "Sparkle"], dashboard.WorkingScenarios.Select(t => t.Name));
@@ -171,21 +145,19 @@ public class DashboardTests : IAsyncLifetime
     public async Task The_dashboard_view_loads_with_the_project_and_working_scenarios()
     {
         var dashboard = await LoadedDashboard();
-        var window = new Window { Content = dashboard, Width = 1280, Height = 800 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(dashboard, 1280, 800);
 
         Assert.Single(window.GetVisualDescendants().OfType<DesktopDashboardView>());
         var info = window.GetVisualDescendants().OfType<DesktopProjectInfo>().Single();
         Assert.Same(dashboard.ProjectInfo, info.DataContext);
         Assert.Single(window.GetVisualDescendants().OfType<ActionSectionView>());
         var texts = window.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
-        Assert.Contains(_host.Project.Project.Name, texts);
+        Assert.Contains(Host.Project.Project.Name, texts);
         var working = window.GetVisualDescendants().OfType<ItemsControl>().Single(i => i.ItemsSource == dashboard.WorkingScenarios);
         var rowTexts = working.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
         Assert.Equal(["Rainbow", "100", "0", "100", "Sparkle", "60", "0", "100"], rowTexts);
         var boxes = info.GetVisualDescendants().OfType<TextBox>().Select(t => t.Text).ToList();
-        Assert.Contains(_host.Project.Project.Description, boxes);
+        Assert.Contains(Host.Project.Project.Description, boxes);
         window.Close();
     }
 }

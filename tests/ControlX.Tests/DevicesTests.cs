@@ -4,11 +4,8 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
 using Talneto.ControlX.UIClient;
 using Talneto.ControlX.Data.ProjectDto;
-using Talneto.ControlX.UIClient.Service;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
 using Talneto.ControlX.UIClient.ViewModels.Entities;
@@ -17,23 +14,13 @@ using Talneto.ControlX.UIClient.Views;
 namespace ControlX.Tests;
 
 /// <summary>The Devices section through its real view models against the stand-in (devices 192.0.2.11 and .12).</summary>
-public class DevicesTests : IAsyncLifetime
+public class DevicesTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-
-    public async ValueTask InitializeAsync() => _host = await ControllerHost.StartAsync(new ControllerOptions());
-
-    public async ValueTask DisposeAsync()
-    {
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
+    protected override Setup Prepare => Setup.Host;
 
     private async Task<(MainServiceViewModel Screen, DevicesSectionViewModel Devices)> OpenDevices()
     {
-        var main = LoginFlowTests.NewMain(_client);
-        var screen = await LoginFlowTests.Open(main, await LoginFlowTests.LogIn(main, _host.TcpPort));
+        var screen = await OpenScreen(LoginFlowTests.NewMain(Client));
         var devices = screen.Sections.OfType<DevicesSectionViewModel>().Single();
         await TestWait.Until(() => devices.DynDevices.Count == 2);
         return (screen, devices);
@@ -42,7 +29,7 @@ public class DevicesTests : IAsyncLifetime
     private static DeviceViewModel Device(DevicesSectionViewModel section, string ip) =>
         section.DynDevices.Single(d => d.IpAddress == ip);
 
-    private DeviceDto? Stored(string ip) => _host.Devices.Devices.SingleOrDefault(d => d.IPAddress == ip);
+    private DeviceDto? Stored(string ip) => Host.Devices.Devices.SingleOrDefault(d => d.IPAddress == ip);
 
     [AvaloniaFact]
     public async Task Add_device_through_the_dialog_lists_it()
@@ -185,12 +172,10 @@ public class DevicesTests : IAsyncLifetime
     [AvaloniaFact]
     public async Task Section_view_shows_the_cards_and_the_edit_dialog_in_the_main_dialog_host()
     {
-        var main = LoginFlowTests.NewMain(_client);
-        var window = new MainWindow { DataContext = main, Width = 1200, Height = 800 };
-        window.Show();
+        var (window, screen) = await ShowServiceScreen();
         try
         {
-            await ShowAndEditInTheDialog(window, await LoginFlowTests.Open(main, await LoginFlowTests.LogIn(main, _host.TcpPort)));
+            await ShowAndEditInTheDialog(window, screen);
         }
         finally
         {

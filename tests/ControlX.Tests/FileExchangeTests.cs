@@ -1,43 +1,34 @@
 using System.IO.Compression;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
 using MQTTnet;
 using MQTTnet.Formatter;
 using Talneto.ControlX.MqttTools.MqttFileExchanger;
 using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.Service.Common.EventsArgs;
 
 namespace ControlX.Tests;
 
 /// <summary>Project upload and archive download through the real client against the stand-in.</summary>
-public class FileExchangeTests : IAsyncLifetime
+public class FileExchangeTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client =
-        new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "controlx-tests", Guid.NewGuid().ToString("N"));
 
-    public async ValueTask InitializeAsync()
+    protected override Setup Prepare => Setup.Login;
+
+    public override async ValueTask InitializeAsync()
     {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
         Directory.CreateDirectory(_folder);
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Basepath = "mqtt", Username = "cx", Password = "cx"
-        });
+        await base.InitializeAsync();
     }
 
-    public async ValueTask DisposeAsync()
+    public override async ValueTask DisposeAsync()
     {
-        await _client.Logout();
-        await _host.DisposeAsync();
+        await base.DisposeAsync();
         Directory.Delete(_folder, true);
     }
 
     private async Task<ControlXService> OpenAsync(string id = "hall")
     {
-        var service = await _client.CreateControlXService(id);
+        var service = await Client.CreateControlXService(id);
         if (id == "hall")
             await TestWait.Until(() => service.PartSize != null && service.Timeout != null);
         return service;
@@ -66,8 +57,8 @@ public class FileExchangeTests : IAsyncLifetime
 
         await TestWait.Until(() => finished && service.CurrentProject?.Name == "Gala show");
         Assert.Equal(["started", "1/3", "2/3", "3/3", "completed"], events);
-        Assert.Equal(bytes, await File.ReadAllBytesAsync(_host.FileExchange.ReceivedFile!));
-        Assert.Equal("create", _host.FileExchange.ReceivedOperation);
+        Assert.Equal(bytes, await File.ReadAllBytesAsync(Host.FileExchange.ReceivedFile!));
+        Assert.Equal("create", Host.FileExchange.ReceivedOperation);
         await service.Stop();
     }
 
@@ -119,7 +110,7 @@ public class FileExchangeTests : IAsyncLifetime
         service.DownloadCancelled += (_, reason) => cancelled = reason;
 
         using var sender = new MqttClientFactory().CreateMqttClient();
-        await sender.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", _host.TcpPort)
+        await sender.ConnectAsync(new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", Host.TcpPort)
             .WithCredentials("cx", "cx").WithProtocolVersion(MqttProtocolVersion.V500).Build());
         var request = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
         sender.ApplicationMessageReceivedAsync += e =>

@@ -4,43 +4,19 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
 
 namespace ControlX.Tests;
 
 /// <summary>The History section against the stand-in: its entries, new ones marked and counted, warnings flagged.</summary>
-public class HistoryTests : IAsyncLifetime
+public class HistoryTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private ControlXService _service = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-
-    public async ValueTask InitializeAsync()
-    {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Username = "cx", Password = "cx"
-        });
-        _service = await _client.CreateControlXService("hall");
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _service.Stop();
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
-
     /// <summary>A section that has taken in the stand-in's history (and its retained last entry).</summary>
     private async Task<HistoryManagerViewModel> LoadedSection()
     {
-        var section = new HistoryManagerViewModel(_service);
-        var count = _host.History.Messages.Count;
+        var section = new HistoryManagerViewModel(Service);
+        var count = Host.History.Messages.Count;
         await TestWait.Until(() => section.HistoryMessages.Count == count);
         await Task.Delay(200);
         Dispatcher.UIThread.RunJobs();
@@ -52,7 +28,7 @@ public class HistoryTests : IAsyncLifetime
     {
         var section = await LoadedSection();
 
-        var expected = _host.History.Messages.Reverse().Select(m => m.Message).ToList();
+        var expected = Host.History.Messages.Reverse().Select(m => m.Message).ToList();
         Assert.Equal(expected, section.HistoryMessages.Select(m => m.Message));
         Assert.DoesNotContain(section.HistoryMessages, m => m.IsRecent);
         Assert.Equal(0, section.NotifyCount);
@@ -64,7 +40,7 @@ public class HistoryTests : IAsyncLifetime
     {
         var section = await LoadedSection();
 
-        await _service.SetSchedulerState(true);
+        await Service.SetSchedulerState(true);
         await TestWait.Until(() => section.HistoryMessages.Any(m => m.Message == "Scheduler switched on"));
         await Task.Delay(200);
         Dispatcher.UIThread.RunJobs();
@@ -74,7 +50,7 @@ public class HistoryTests : IAsyncLifetime
         Assert.Equal("Scheduler", top.Source);
         Assert.True(top.IsRecent);
         Assert.Single(section.HistoryMessages, m => m.IsRecent);
-        Assert.Equal(_host.History.Messages.Count, section.HistoryMessages.Count);
+        Assert.Equal(Host.History.Messages.Count, section.HistoryMessages.Count);
     }
 
     [AvaloniaFact]
@@ -82,8 +58,8 @@ public class HistoryTests : IAsyncLifetime
     {
         var section = await LoadedSection();
 
-        await _service.DeleteDevice(999);
-        await _host.History.AddAsync(HistoryLog.Error, "Art-Net", "Node 2 lost");
+        await Service.DeleteDevice(999);
+        await Host.History.AddAsync(HistoryLog.Error, "Art-Net", "Node 2 lost");
         await TestWait.Until(() => section.HistoryMessages.Count(m => m.IsRecent) == 2);
 
         var warning = section.HistoryMessages.Single(m => m.Message == "Device \"999\" not found");
@@ -100,18 +76,18 @@ public class HistoryTests : IAsyncLifetime
     {
         var section = await LoadedSection();
 
-        await _service.SetSchedulerState(true);
-        await _service.SetServiceName("Stage");
+        await Service.SetSchedulerState(true);
+        await Service.SetServiceName("Stage");
         await TestWait.Until(() => section.NotifyCount == 2);
 
         section.Open();
         Assert.Equal(0, section.NotifyCount);
-        await _service.SetSchedulerState(false);
+        await Service.SetSchedulerState(false);
         await TestWait.Until(() => section.HistoryMessages[0].Message == "Scheduler switched off");
         Assert.Equal(0, section.NotifyCount);
 
         section.Close();
-        await _service.SetSchedulerState(true);
+        await Service.SetSchedulerState(true);
         await TestWait.Until(() => section.NotifyCount == 1);
     }
 
@@ -119,17 +95,15 @@ public class HistoryTests : IAsyncLifetime
     public async Task View_shows_the_rows_colours_warnings_and_starts_a_visible_new_entry()
     {
         var section = await LoadedSection();
-        var window = new Window { Content = new HistoryManagerView { DataContext = section }, Width = 1000, Height = 600 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(new HistoryManagerView { DataContext = section }, 1000, 600);
 
-        await _service.DeleteDevice(999);
+        await Service.DeleteDevice(999);
         await TestWait.Until(() => section.HistoryMessages.Any(m => m.IsRecent));
         Dispatcher.UIThread.RunJobs();
 
         var view = (HistoryManagerView)window.Content!;
         var texts = view.GetVisualDescendants().OfType<TextBlock>().ToList();
-        Assert.Contains(texts, t => t.Text == _host.History.Messages[0].Message);
+        Assert.Contains(texts, t => t.Text == Host.History.Messages[0].Message);
         var warningText = texts.Single(t => t.Text == "Device \"999\" not found");
         var brush = Assert.IsAssignableFrom<ISolidColorBrush>(warningText.Foreground);
         Assert.Contains(brush.Color, new[] { Colors.DarkGoldenrod, Colors.Yellow });

@@ -3,11 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
 using ReactiveUI;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
 using Talneto.ControlX.UIClient.Views;
 using Talneto.LocalizationService.Core.Localization;
@@ -15,41 +11,31 @@ using Talneto.LocalizationService.Core.Localization;
 namespace ControlX.Tests;
 
 /// <summary>The Import/Export section against the in-process stand-in.</summary>
-public class ImportExportTests : IAsyncLifetime
+public class ImportExportTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
     private readonly string _folder = Path.Combine(Path.GetTempPath(), "controlx-tests", Guid.NewGuid().ToString("N"));
-    private ControlXService _service = null!;
 
-    public async ValueTask InitializeAsync()
+    public override async ValueTask InitializeAsync()
     {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
         Directory.CreateDirectory(_folder);
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Basepath = "mqtt", Username = "cx", Password = "cx"
-        });
-        _service = await _client.CreateControlXService("hall");
-        await TestWait.Until(() => _service.PartSize != null && _service.Timeout != null);
+        await base.InitializeAsync();
+        await TestWait.Until(() => Service.PartSize != null && Service.Timeout != null);
     }
 
-    public async ValueTask DisposeAsync()
+    public override async ValueTask DisposeAsync()
     {
-        await _service.Stop();
-        await _client.Logout();
-        await _host.DisposeAsync();
+        await base.DisposeAsync();
         Directory.Delete(_folder, true);
     }
 
     [AvaloniaFact]
     public async Task Importing_a_file_shows_progress_and_the_finish_stage_and_the_project_changes()
     {
-        await _service.SetPartSize(1000);
-        await TestWait.Until(() => _service.PartSize == 1000);
+        await Service.SetPartSize(1000);
+        await TestWait.Until(() => Service.PartSize == 1000);
         var file = Path.Combine(_folder, "Gala show.cxp");
         await File.WriteAllBytesAsync(file, new byte[2500]);
-        var section = new ImportExportViewModel(_service) { ProjectFile = file };
+        var section = new ImportExportViewModel(Service) { ProjectFile = file };
         var percents = new List<int>();
         using var _ = section.WhenAnyValue(vm => vm.UploadPercent).Subscribe(percents.Add);
 
@@ -57,15 +43,15 @@ public class ImportExportTests : IAsyncLifetime
 
         await TestWait.Until(() => section.UploadStatus == LocalizationManager.Localizer["IEImportFinished"]);
         Assert.Equal([0, 33, 66, 100], percents.Distinct());
-        Assert.Equal("Gala show", _host.Project.Project.Name);
-        Assert.Equal("create", _host.FileExchange.ReceivedOperation);
+        Assert.Equal("Gala show", Host.Project.Project.Name);
+        Assert.Equal("create", Host.FileExchange.ReceivedOperation);
         Assert.False(section.IsUploading);
     }
 
     [AvaloniaFact]
     public async Task Downloading_to_a_folder_shows_completion_and_the_archive_is_there()
     {
-        var section = new ImportExportViewModel(_service) { DownloadFolder = _folder };
+        var section = new ImportExportViewModel(Service) { DownloadFolder = _folder };
 
         await section.DownloadCommand.Execute();
 
@@ -79,7 +65,7 @@ public class ImportExportTests : IAsyncLifetime
     public async Task Cancelling_a_download_shows_it_and_frees_the_download_button()
     {
         // No controller answers for "ghost", so the download waits until it is cancelled.
-        var ghost = await _client.CreateControlXService("ghost");
+        var ghost = await Client.CreateControlXService("ghost");
         var section = new ImportExportViewModel(ghost) { DownloadFolder = _folder };
         await section.DownloadCommand.Execute();
         Assert.False(await section.DownloadCommand.CanExecute.FirstAsync());
@@ -95,11 +81,9 @@ public class ImportExportTests : IAsyncLifetime
     [AvaloniaFact]
     public void The_section_shows_its_view_and_import_waits_for_a_file()
     {
-        var section = new ImportExportViewModel(_service);
+        var section = new ImportExportViewModel(Service);
         // The app's view locator picks the view for the section.
-        var window = new Window { Content = section, Width = 900, Height = 700 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(section, 900, 700);
 
         var view = window.GetVisualDescendants().OfType<ImportExportView>().Single();
         var import = view.GetVisualDescendants().OfType<Button>().Single(b => b.Command == section.ImportNewProjectCommand);

@@ -1,6 +1,5 @@
 using System.Reactive.Linq;
 using Avalonia.Headless.XUnit;
-using ControlXController;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Talneto.ControlX.UIClient.Service;
@@ -13,18 +12,9 @@ using Talneto.LocalizationService.Core.Localization;
 namespace ControlX.Tests;
 
 /// <summary>Log in, pick the service, work its switches and log out, through the app's view models against the stand-in.</summary>
-public class LoginFlowTests : IAsyncLifetime
+public class LoginFlowTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-
-    public async ValueTask InitializeAsync() => _host = await ControllerHost.StartAsync(new ControllerOptions());
-
-    public async ValueTask DisposeAsync()
-    {
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
+    protected override Setup Prepare => Setup.Host;
 
     /// <summary>A main view model with a client that is never logged in (for the shell's tests).</summary>
     internal static MainViewModel NewMain(UserSettings settings) =>
@@ -56,8 +46,8 @@ public class LoginFlowTests : IAsyncLifetime
     [AvaloniaFact]
     public async Task Login_lists_the_stand_ins_service()
     {
-        var main = NewMain(_client);
-        var select = await LogIn(main, _host.TcpPort);
+        var main = NewMain(Client);
+        var select = await LogIn(main, Host.TcpPort);
 
         Assert.True(main.IsLogined);
         Assert.Equal("1.0.0-standin", select.Services.Single().VersionControlX);
@@ -66,14 +56,14 @@ public class LoginFlowTests : IAsyncLifetime
     [AvaloniaFact]
     public async Task Wrong_password_shows_the_refusal_and_an_empty_host_is_refused()
     {
-        var main = NewMain(_client);
+        var main = NewMain(Client);
         var login = Assert.IsType<LoginViewModel>(main.ContentViewModel);
         login.Username = "cx";
         await login.LoginCommand.Execute();
         Assert.Equal(LocalizationManager.Localizer["LoginFieldsEmpty"], login.Message);
 
         login.Host = "127.0.0.1";
-        login.Port = _host.TcpPort;
+        login.Port = Host.TcpPort;
         login.Password = "wrong";
         await login.LoginCommand.Execute();
 
@@ -85,11 +75,10 @@ public class LoginFlowTests : IAsyncLifetime
     [AvaloniaFact]
     public async Task Opened_service_shows_version_and_switch_states()
     {
-        var main = NewMain(_client);
-        var screen = await Open(main, await LogIn(main, _host.TcpPort));
+        var screen = await OpenScreen(NewMain(Client));
 
         Assert.Equal("1.0.0-standin", screen.Version);
-        Assert.Equal($"mqtt://127.0.0.1:{_host.TcpPort}", screen.ServiceUrl);
+        Assert.Equal($"mqtt://127.0.0.1:{Host.TcpPort}", screen.ServiceUrl);
         Assert.Equal("cx", screen.UserEmail);
         Assert.Equal("Main hall", screen.ServiceName);
         Assert.False(screen.IsMultiplayerEnabled);
@@ -100,25 +89,24 @@ public class LoginFlowTests : IAsyncLifetime
     [AvaloniaFact]
     public async Task Scheduler_and_player_switches_round_trip_through_the_stand_in()
     {
-        var main = NewMain(_client);
-        var screen = await Open(main, await LogIn(main, _host.TcpPort));
+        var screen = await OpenScreen(NewMain(Client));
 
         await screen.ToggleSchedulerCommand.Execute(true);
         await screen.ToggleMultiplayerCommand.Execute(true);
         await TestWait.Until(() => screen.IsSchedulerEnabled && screen.IsMultiplayerEnabled);
-        Assert.True(_host.Controller.SchedulerOn);
-        Assert.Equal(1, _host.Controller.DmxState);
+        Assert.True(Host.Controller.SchedulerOn);
+        Assert.Equal(1, Host.Controller.DmxState);
 
         await screen.ToggleSchedulerCommand.Execute(false);
         await TestWait.Until(() => !screen.IsSchedulerEnabled);
-        Assert.False(_host.Controller.SchedulerOn);
+        Assert.False(Host.Controller.SchedulerOn);
     }
 
     [AvaloniaFact]
     public async Task Select_service_returns_to_the_list_and_logout_to_the_login_page()
     {
-        var main = NewMain(_client);
-        var select = await LogIn(main, _host.TcpPort);
+        var main = NewMain(Client);
+        var select = await LogIn(main, Host.TcpPort);
         await Open(main, select);
 
         await main.SelectServiceCommand.Execute();
@@ -131,16 +119,16 @@ public class LoginFlowTests : IAsyncLifetime
     [AvaloniaFact]
     public async Task Remember_me_fills_the_login_fields_at_the_next_start()
     {
-        var main = NewMain(_client);
+        var main = NewMain(Client);
         main.IsRememberMe = true;
-        await LogIn(main, _host.TcpPort);
+        await LogIn(main, Host.TcpPort);
         main.IsRememberMe = false;
         main.IsRememberMe = true;
 
-        var next = NewMain(_client, ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey));
+        var next = NewMain(Client, ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey));
         var login = Assert.IsType<LoginViewModel>(next.ContentViewModel);
         Assert.True(next.IsRememberMe);
-        Assert.Equal(("127.0.0.1", _host.TcpPort, "cx"), (login.Host, login.Port, login.Username));
+        Assert.Equal(("127.0.0.1", Host.TcpPort, "cx"), (login.Host, login.Port, login.Username));
 
         next.IsRememberMe = false;
         Assert.Null(ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!.RememberedLogin);

@@ -3,11 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
 using Talneto.ControlX.Data.SchedulerDto;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.Snackbar;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Sections.Schedulers;
@@ -16,32 +12,11 @@ using Talneto.ControlX.UIClient.Views;
 namespace ControlX.Tests;
 
 /// <summary>The scheduler section's jobs against the stand-in: edit, save, reorder, copy, delete, test.</summary>
-public class SchedulerTests : IAsyncLifetime
+public class SchedulerTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-    private ControlXService _service = null!;
-
-    public async ValueTask InitializeAsync()
-    {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Username = "cx", Password = "cx"
-        });
-        _service = await _client.CreateControlXService("hall");
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _service.Stop();
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
-
     private async Task<SchedulerSectionViewModel> OpenSection()
     {
-        var section = new SchedulerSectionViewModel(_service, new SnackbarService());
+        var section = new SchedulerSectionViewModel(Service, new SnackbarService());
         await TestWait.Until(() => section.Jobs.Count == 3 && section.JobsCollection.JobsSorted.Count == 3);
         return section;
     }
@@ -49,7 +24,7 @@ public class SchedulerTests : IAsyncLifetime
     private static SchedulerJobViewModel Job(SchedulerSectionViewModel section, string name) =>
         (SchedulerJobViewModel)section.Jobs.Single(job => job.Name == name);
 
-    private SchedulerJobDto StandInJob(string name) => (SchedulerJobDto)_host.Scheduler.Jobs.Single(job => job.Name == name);
+    private SchedulerJobDto StandInJob(string name) => (SchedulerJobDto)Host.Scheduler.Jobs.Single(job => job.Name == name);
 
     [AvaloniaFact]
     public async Task New_job_with_days_and_an_on_time_is_saved_from_the_editor()
@@ -147,7 +122,7 @@ public class SchedulerTests : IAsyncLifetime
 
         // The last job goes no further down.
         await jobs.JobDownCommand.Execute(Job(section, "Evening show"));
-        Assert.Equal(["Morning off", "Night lights", "Evening show"], _host.Scheduler.Jobs.Select(job => job.Name));
+        Assert.Equal(["Morning off", "Night lights", "Evening show"], Host.Scheduler.Jobs.Select(job => job.Name));
     }
 
     [AvaloniaFact]
@@ -165,8 +140,8 @@ public class SchedulerTests : IAsyncLifetime
         Assert.NotEqual(1, copy.JobId);
 
         // With #2 and #5 taken, counting goes on from the highest number.
-        await _service.AddOrUpdateJob(new SchedulerJobDto { Name = "Evening show - Copy #2" });
-        await _service.AddOrUpdateJob(new SchedulerJobDto { Name = "Evening show - Copy #5" });
+        await Service.AddOrUpdateJob(new SchedulerJobDto { Name = "Evening show - Copy #2" });
+        await Service.AddOrUpdateJob(new SchedulerJobDto { Name = "Evening show - Copy #5" });
         await TestWait.Until(() => section.Jobs.Count == 6);
         await jobs.PasteJobCommand.Execute();
         await TestWait.Until(() => section.Jobs.Any(job => job.Name == "Evening show - Copy #6"));
@@ -199,14 +174,14 @@ public class SchedulerTests : IAsyncLifetime
         Assert.True(await jobs.IsSelected.FirstAsync());
 
         await jobs.DeleteSelectedCommand.Execute();
-        Assert.Equal(3, _host.Scheduler.Jobs.Count);
+        Assert.Equal(3, Host.Scheduler.Jobs.Count);
 
         answer = true;
         await jobs.DeleteSelectedCommand.Execute();
         await TestWait.Until(() => section.Jobs.Count == 1);
         Assert.Equal("Morning off", section.Jobs.Single().Name);
         await TestWait.Until(() => section.Jobs.Single().Order == 1);
-        Assert.Equal("Morning off", _host.Scheduler.Jobs.Single().Name);
+        Assert.Equal("Morning off", Host.Scheduler.Jobs.Single().Name);
     }
 
     [AvaloniaFact]
@@ -216,7 +191,7 @@ public class SchedulerTests : IAsyncLifetime
 
         await section.JobsCollection.RunJobCommand.Execute(Job(section, "Evening show"));
 
-        await TestWait.Until(() => _host.History.Messages.Any(message =>
+        await TestWait.Until(() => Host.History.Messages.Any(message =>
             message.Message == "Test of 1 job action(s) run: v1/groups/1/1/level = 100"));
     }
 
@@ -224,9 +199,7 @@ public class SchedulerTests : IAsyncLifetime
     public async Task Section_view_shows_the_cards_in_order_and_the_editor_of_an_opened_job()
     {
         var section = await OpenSection();
-        var window = new Window { Content = section, Width = 1000, Height = 800 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(section, 1000, 800);
 
         var list = window.GetVisualDescendants().OfType<JobsCollectionView>().Single();
         var titles = list.GetVisualDescendants().OfType<TextBlock>().Select(text => text.Text).ToList();

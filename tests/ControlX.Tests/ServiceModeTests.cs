@@ -4,10 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
-using Microsoft.Extensions.Logging.Abstractions;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
 using Talneto.ControlX.UIClient.Views;
 using Talneto.ControlX.UIClient.Views.Controls.ServiceMode;
@@ -15,37 +11,22 @@ using Talneto.ControlX.UIClient.Views.Controls.ServiceMode;
 namespace ControlX.Tests;
 
 /// <summary>The service-mode tasks drive the stand-in's output; its echo comes back into the tasks.</summary>
-public class ServiceModeTests : IAsyncLifetime
+public class ServiceModeTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-    private ControlXService _service = null!;
-
     /// <summary>Every frame the stand-in echoed, in order.</summary>
     private readonly ConcurrentQueue<byte[]> _echoes = new();
 
-    public async ValueTask InitializeAsync()
+    public override async ValueTask InitializeAsync()
     {
-        _host = await ControllerHost.StartAsync(new ControllerOptions());
-        await _client.LoginAsync(new LoginOptions
-        {
-            Host = "127.0.0.1", Port = _host.TcpPort, Protocol = MqttProtocols.Mqtt, Username = "cx", Password = "cx"
-        });
-        _service = await _client.CreateControlXService("hall");
-        _service.ServiceDataReceived += (_, data) => _echoes.Enqueue(data);
-        await TestWait.Until(() => _service.Universes.Count == 4);
-    }
-
-    public async ValueTask DisposeAsync()
-    {
-        await _client.Logout();
-        await _host.DisposeAsync();
+        await base.InitializeAsync();
+        Service.ServiceDataReceived += (_, data) => _echoes.Enqueue(data);
+        await TestWait.Until(() => Service.Universes.Count == 4);
     }
 
     /// <summary>The open section with the given task shown.</summary>
     private ServiceModeSectionViewModel OpenSection<TTask>() where TTask : ServiceTaskViewModel
     {
-        var section = new ServiceModeSectionViewModel(_service);
+        var section = new ServiceModeSectionViewModel(Service);
         section.CurrentTask = section.Tasks.OfType<TTask>().First(task => task.GetType() == typeof(TTask));
         section.Open();
         return section;
@@ -141,8 +122,8 @@ public class ServiceModeTests : IAsyncLifetime
 
         await task.ToggleOnCommand.Execute();
         await TestWait.Until(() => task.Buffer[99].Value == 77);
-        Assert.Equal(77, _host.ServiceMode.Output!.Data![99]);
-        Assert.Equal([(ushort)2], _host.ServiceMode.Output.UniversesList);
+        Assert.Equal(77, Host.ServiceMode.Output!.Data![99]);
+        Assert.Equal([(ushort)2], Host.ServiceMode.Output.UniversesList);
         Assert.Equal(1, task.Buffer.Count(cell => cell.Value != 0));
 
         await task.ToggleOffCommand.Execute();
@@ -200,9 +181,7 @@ public class ServiceModeTests : IAsyncLifetime
     public async Task Section_view_loads_the_controls_of_the_chosen_task()
     {
         var section = OpenSection<OverflowTask>();
-        var window = new Window { Content = new ServiceModeSectionView { DataContext = section }, Width = 1200, Height = 800 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(new ServiceModeSectionView { DataContext = section }, 1200, 800);
 
         Assert.Single(window.GetVisualDescendants().OfType<OverflowSettingsControl>());
         var data = window.GetVisualDescendants().OfType<OverflowDataControl>().Single();

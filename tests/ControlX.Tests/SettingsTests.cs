@@ -6,11 +6,9 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ControlXController;
 using Material.Styles.Controls;
-using Microsoft.Extensions.Logging.Abstractions;
 using Talneto.ControlX.Data.ServiceDto;
 using Talneto.ControlX.UIClient;
 using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.Snackbar;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
@@ -23,24 +21,15 @@ using Velopack;
 namespace ControlX.Tests;
 
 /// <summary>The Settings section and its dialogs through the real view models, against the in-process stand-in.</summary>
-public class SettingsTests : IAsyncLifetime
+public class SettingsTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-
-    public async ValueTask InitializeAsync() => _host = await ControllerHost.StartAsync(new ControllerOptions());
-
-    public async ValueTask DisposeAsync()
-    {
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
+    protected override Setup Prepare => Setup.Host;
 
     /// <summary>Logs in, opens the stand-in's service and, once its settings have arrived, builds the section.</summary>
     private async Task<(ControlXService Service, SettingsViewModel Settings)> OpenSettings(IUpdateChecker? updateChecker = null)
     {
-        await _client.LoginAsync(new LoginOptions { Host = "127.0.0.1", Port = _host.TcpPort, Username = "cx", Password = "cx" });
-        var service = await _client.CreateControlXService("hall");
+        await LogIn();
+        var service = await Client.CreateControlXService("hall");
         await TestWait.Until(() => service.Timeout != null && service.PartSize != null && service.AvailableIp != null
                                    && service.ArtNetIpAddress != null && service.UseArtNetSync && service.ServiceName != null);
         return (service, new SettingsViewModel(service, new SnackbarService(), updateChecker ?? new FakeUpdateChecker()));
@@ -58,13 +47,13 @@ public class SettingsTests : IAsyncLifetime
         settings.ArtNetUseSync = false;
         settings.ArtNetUseBroadcast = true;
 
-        await TestWait.Until(() => _host.Settings["sync"] == "False" && _host.Settings["broadcast"] == "True"
+        await TestWait.Until(() => Host.Settings["sync"] == "False" && Host.Settings["broadcast"] == "True"
                                    && !service.UseArtNetSync && service.UseArtNetBroadcast);
         // The echo does not bounce the values back.
         await Task.Delay(300);
         Assert.False(settings.ArtNetUseSync);
         Assert.True(settings.ArtNetUseBroadcast);
-        Assert.Equal("False", _host.Settings["sync"]);
+        Assert.Equal("False", Host.Settings["sync"]);
     }
 
     [AvaloniaFact]
@@ -90,7 +79,7 @@ public class SettingsTests : IAsyncLifetime
         await settings.SelectIpAddressCommand.Execute().ToTask();
 
         Assert.Equal(expected, dialog!.LanInfoCollection!.Select(i => i.Address));
-        await TestWait.Until(() => _host.Settings["ip"] == chosen!.Address && settings.ArtNetIpAddress.Address == chosen.Address);
+        await TestWait.Until(() => Host.Settings["ip"] == chosen!.Address && settings.ArtNetIpAddress.Address == chosen.Address);
         Assert.Same(settings.AvailableIps.Single(i => i.Address == chosen!.Address), settings.ArtNetIpAddress);
     }
 
@@ -99,7 +88,7 @@ public class SettingsTests : IAsyncLifetime
     {
         var (service, settings) = await OpenSettings();
         var dialog = new SelectIpDialogViewModel(new SelectIpDialogParam(service, settings.AvailableIps));
-        _host.Settings.AvailableIpsDelay = TimeSpan.FromSeconds(2);
+        Host.Settings.AvailableIpsDelay = TimeSpan.FromSeconds(2);
         var executing = false;
         dialog.GetAvailableIpsCommand.IsExecuting.Subscribe(e => executing = e);
 
@@ -132,8 +121,8 @@ public class SettingsTests : IAsyncLifetime
         await settings.ApplyPartsizeTimeoutCommand.Execute().ToTask();
 
         await TestWait.Until(() => service.Timeout == 5 && service.PartSize == 4096);
-        Assert.Equal("5", _host.Settings["timeout"]);
-        Assert.Equal("4096", _host.Settings["partsize"]);
+        Assert.Equal("5", Host.Settings["timeout"]);
+        Assert.Equal("4096", Host.Settings["partsize"]);
         Assert.Equal("5", settings.Timeout);
     }
 
@@ -146,8 +135,8 @@ public class SettingsTests : IAsyncLifetime
         settings.EditServiceName = "Stage";
         await settings.ApplyServiceNameCommand.Execute().ToTask();
 
-        await TestWait.Until(() => _client.AvailableServices.Single(s => s.Name == "hall").ServiceName == "Stage");
-        Assert.Equal("Stage", _host.Controller.ServiceName);
+        await TestWait.Until(() => Client.AvailableServices.Single(s => s.Name == "hall").ServiceName == "Stage");
+        Assert.Equal("Stage", Host.Controller.ServiceName);
         Assert.Equal("Stage", settings.EditServiceName);
     }
 

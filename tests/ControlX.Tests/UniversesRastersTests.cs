@@ -5,13 +5,9 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using ControlXController;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging.Abstractions;
 using SkiaSharp;
 using Talneto.ControlX.UIClient.Factories;
-using Talneto.ControlX.UIClient.Service;
-using Talneto.ControlX.UIClient.Service.Common;
 using Talneto.ControlX.UIClient.Utils;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
@@ -19,29 +15,17 @@ using Talneto.ControlX.UIClient.Views;
 namespace ControlX.Tests;
 
 /// <summary>The Universes and Rasters sections against the in-process stand-in's project.</summary>
-public class UniversesRastersTests : IAsyncLifetime
+public class UniversesRastersTests : StandInSession
 {
-    private ControllerHost _host = null!;
-    private readonly MqttClientService _client = new(NullLoggerFactory.Instance, NullLogger<MqttClientService>.Instance);
-    private ControlXService? _service;
-
-    public async ValueTask InitializeAsync() => _host = await ControllerHost.StartAsync(new ControllerOptions());
-
-    public async ValueTask DisposeAsync()
-    {
-        if (_service != null)
-            await _service.Stop();
-        await _client.Logout();
-        await _host.DisposeAsync();
-    }
+    protected override Setup Prepare => Setup.Host;
 
     /// <summary>A section made by the app's factory for the stand-in's service, once the project layout has arrived.</summary>
     private async Task<T> Section<T>(string name) where T : ServiceSection
     {
-        await _client.LoginAsync(new LoginOptions { Host = "127.0.0.1", Port = _host.TcpPort, Username = "cx", Password = "cx" });
-        _service = await _client.CreateControlXService("hall");
-        await TestWait.Until(() => _service.Universes.Count == 4 && _service.Rasters.Count == 3);
-        return Assert.IsType<T>(ServiceSectionFactory.ForService(_service, new ServiceCollection().BuildServiceProvider()).Create(name));
+        await LogIn();
+        Service = await Client.CreateControlXService("hall");
+        await TestWait.Until(() => Service.Universes.Count == 4 && Service.Rasters.Count == 3);
+        return Assert.IsType<T>(ServiceSectionFactory.ForService(Service, new ServiceCollection().BuildServiceProvider()).Create(name));
     }
 
     private static int[] Values(UniversesSectionViewModel section, NumberStyles style = NumberStyles.Integer) =>
@@ -56,7 +40,7 @@ public class UniversesRastersTests : IAsyncLifetime
     {
         var section = await Section<UniversesSectionViewModel>("Universes");
 
-        Assert.Equal(_host.Project.Compose.Universes.Select(u => (int)u.UId).Order(), section.Universes.Select(u => u.Id));
+        Assert.Equal(Host.Project.Compose.Universes.Select(u => (int)u.UId).Order(), section.Universes.Select(u => u.Id));
         // Used addresses are the channels of the lamps the rasters put on each universe: 32 and 28 RGB lamps, 16 white ones, none.
         Assert.Equal([96, 84, 16, 0], section.Universes.Select(u => u.UsedAddresses));
         Assert.All(section.Universes, u => Assert.Equal(512, u.MaxAddresses));
@@ -72,13 +56,13 @@ public class UniversesRastersTests : IAsyncLifetime
         await TestWait.Until(() => IsStandInFrame(Values(section)));
         var first = Values(section);
         await TestWait.Until(() => !Values(section).SequenceEqual(first) && IsStandInFrame(Values(section)));
-        Assert.Equal([2], _host.Project.WatchedUniverses);
+        Assert.Equal([2], Host.Project.WatchedUniverses);
 
         await section.CloseUniverseCommand.Execute();
         Assert.Null(section.SelectedUniverse);
         Assert.All(section.Buffer.Items, item => Assert.Equal("000", item.Value));
         // The stand-in stops sending once the keep-alives stop (3 s after the last one).
-        await TestWait.Until(() => _host.Project.WatchedUniverses.Count == 0, 6000);
+        await TestWait.Until(() => Host.Project.WatchedUniverses.Count == 0, 6000);
         await Task.Delay(500);
         Assert.All(section.Buffer.Items, item => Assert.Equal("000", item.Value));
     }
@@ -89,10 +73,10 @@ public class UniversesRastersTests : IAsyncLifetime
         var section = await Section<UniversesSectionViewModel>("Universes");
 
         section.SelectedUniverse = section.Universes.Single(u => u.Id == 1);
-        await TestWait.Until(() => _host.Project.WatchedUniverses.Contains(1));
+        await TestWait.Until(() => Host.Project.WatchedUniverses.Contains(1));
         section.SelectedUniverse = section.Universes.Single(u => u.Id == 3);
         // Universe 1's keep-alives stop, so only universe 3 stays watched.
-        await TestWait.Until(() => _host.Project.WatchedUniverses.SequenceEqual([3]), 6000);
+        await TestWait.Until(() => Host.Project.WatchedUniverses.SequenceEqual([3]), 6000);
         await TestWait.Until(() => IsStandInFrame(Values(section)));
     }
 
@@ -158,12 +142,10 @@ public class UniversesRastersTests : IAsyncLifetime
     {
         var universes = await Section<UniversesSectionViewModel>("Universes");
         var rasters = Assert.IsType<RastersSectionViewModel>(
-            ServiceSectionFactory.ForService(_service!, new ServiceCollection().BuildServiceProvider()).Create("Rasters"));
+            ServiceSectionFactory.ForService(Service!, new ServiceCollection().BuildServiceProvider()).Create("Rasters"));
         // A plain window: the app's main window would add a second main dialog host beside other tests' windows.
         var host = new ContentControl { Content = universes };
-        var window = new Window { Content = host, Width = 1200, Height = 800 };
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        var window = Show(host, 1200, 800);
 
         var universesView = window.GetVisualDescendants().OfType<UniversesSectionView>().Single();
         var list = universesView.GetVisualDescendants().OfType<ListBox>().Single(l => l.Name == "UniversesList");

@@ -9,7 +9,8 @@ namespace Talneto.ControlX.UIClient.Utils.PlatformProviders;
 public static class ControlXClientStorage
 {
     public static string Folder { get; set; } = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ControlX.UIClient");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
+        "ControlX.UIClient");
 
     /// <summary>
     /// Null when nothing is stored under the key or the stored text cannot be read.
