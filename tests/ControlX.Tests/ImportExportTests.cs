@@ -6,6 +6,7 @@ using Avalonia.VisualTree;
 using ReactiveUI;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
 using Talneto.ControlX.UIClient.Views;
+using Talneto.ControlX.UIClient.Views.Sections;
 using Talneto.LocalizationService.Core.Localization;
 
 namespace ControlX.Tests;

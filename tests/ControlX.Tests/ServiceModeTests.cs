@@ -6,6 +6,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
 using Talneto.ControlX.UIClient.Views;
+using Talneto.ControlX.UIClient.Views.Sections;
 using Talneto.ControlX.UIClient.Views.Controls.ServiceMode;
 
 namespace ControlX.Tests;

@@ -14,6 +14,8 @@ using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
 using Talneto.ControlX.UIClient.ViewModels.Utils;
 using Talneto.ControlX.UIClient.Views;
+using Talneto.ControlX.UIClient.Views.Dialogs;
+using Talneto.ControlX.UIClient.Views.Sections;
 using Talneto.LocalizationService.Core.Localization;
 using ReactiveUI;
 using Velopack;

@@ -11,6 +11,7 @@ using Talneto.ControlX.UIClient.Factories;
 using Talneto.ControlX.UIClient.Utils;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
+using Talneto.ControlX.UIClient.Views.Sections;
 
 namespace ControlX.Tests;
 

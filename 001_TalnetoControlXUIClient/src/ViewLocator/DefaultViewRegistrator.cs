@@ -4,6 +4,8 @@ using Talneto.ControlX.UIClient.ViewModels.Sections;
 using Talneto.ControlX.UIClient.ViewModels.Sections.Schedulers;
 using Talneto.ControlX.UIClient.Views;
 using Talneto.ControlX.UIClient.Views.Controls;
+using Talneto.ControlX.UIClient.Views.Dialogs;
+using Talneto.ControlX.UIClient.Views.Sections;
 
 namespace Talneto.ControlX.UIClient.ViewLocator;
 
@@ -17,7 +19,6 @@ public class DefaultViewRegistrator:IViewRegistrator
     public void RegisterViews(IStaticViewLocator viewLocator)
     {
         // Keys are full type names, and a type registered twice keeps only its first factory.
-        // The entries of the other screens come back with the issues that build their view models.
         viewLocator.AddView<LoginViewModel>(() => new LoginView());
         viewLocator.AddView<SelectServiceViewModel>(() => new SelectServiceView());
         viewLocator.AddView<MainServiceViewModel>(() => new MainServiceView());
@@ -29,6 +30,8 @@ public class DefaultViewRegistrator:IViewRegistrator
         // use.
         viewLocator.AddView<SelectIpDialogViewModel>(() => new SelectIpDialog());
         viewLocator.AddView<SettingsViewModel>(() => new SettingsView());
+        viewLocator.AddView<ImportExportViewModel>(() => new ImportExportView());
+        
         viewLocator.AddView<UniversesSectionViewModel>(() => new UniversesSectionView());
         viewLocator.AddView<DevicesSectionViewModel>(() => new DevicesSectionView());
         viewLocator.AddView<DeviceViewModel>(() => new DeviceView());
@@ -46,7 +49,7 @@ public class DefaultViewRegistrator:IViewRegistrator
         viewLocator.AddView<TimeTableViewModel>(() => new TimeTableView());
         viewLocator.AddView<SchedulerJobViewModel>(() => new SchedulerJobView());
         viewLocator.AddView<TriggerActionsViewModel>(() => new TriggerActionsView());
+        // Qualified by namespace because no using directive brings in this section's namespace.
         viewLocator.AddView<ViewModels.Sections.ServiceMode.ServiceModeSectionViewModel>(() => new ServiceModeSectionView());
-        viewLocator.AddView<ImportExportViewModel>(() => new ImportExportView());
     }
 }

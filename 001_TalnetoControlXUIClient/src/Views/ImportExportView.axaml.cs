@@ -5,7 +5,7 @@ using ReactiveUI.Avalonia;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
 using Talneto.LocalizationService.Core.Localization;
 
-namespace Talneto.ControlX.UIClient.Views;
+namespace Talneto.ControlX.UIClient.Views.Sections;
 
 /// <summary>
 /// The pickers live here so the view model only takes paths; a path can also be typed.

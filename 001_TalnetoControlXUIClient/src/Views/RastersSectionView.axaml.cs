@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 
-namespace Talneto.ControlX.UIClient.Views;
+namespace Talneto.ControlX.UIClient.Views.Sections;
 
 public partial class RastersSectionView : UserControl
 {

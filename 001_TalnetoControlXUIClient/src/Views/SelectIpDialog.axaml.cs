@@ -1,7 +1,7 @@
 using ReactiveUI.Avalonia;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
 
-namespace Talneto.ControlX.UIClient.Views;
+namespace Talneto.ControlX.UIClient.Views.Dialogs;
 
 /// <summary>
 /// Lists the controller's network interfaces; a ReactiveUserControl so that showing it activates

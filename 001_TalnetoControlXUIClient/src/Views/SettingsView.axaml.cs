@@ -6,7 +6,7 @@ using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
 using Talneto.ControlX.UIClient.ViewModels.Utils;
 
-namespace Talneto.ControlX.UIClient.Views;
+namespace Talneto.ControlX.UIClient.Views.Sections;
 
 /// <summary>
 /// The Settings section. While shown it answers the view model's UpdateDialog and SelectIpDialog

@@ -1,7 +1,7 @@
 using ReactiveUI.Avalonia;
 using Talneto.ControlX.UIClient.ViewModels.Dialogs;
 
-namespace Talneto.ControlX.UIClient.Views;
+namespace Talneto.ControlX.UIClient.Views.Dialogs;
 
 /// <summary>
 /// Shows the download of an update and then offers to apply it now or when the app exits; a
