@@ -1,3 +1,4 @@
+using MQTTnet.Server;
 using Talneto.ControlX.UIClient.Service.Common;
 
 namespace ControlX.Tests;
@@ -58,6 +59,25 @@ public class ServiceLoginTests : StandInSession
         await service.SetSchedulerState(true);
         await TestWait.Until(() => renamed == "Stage" && service.SchedulerState);
         Assert.Equal("Stage", service.ServiceName);
+        await service.Stop();
+    }
+
+    [Fact]
+    public async Task After_the_broker_drops_the_client_it_reconnects_and_the_mirror_follows_again()
+    {
+        await Client.LoginAsync(Options());
+        var service = await Client.CreateControlXService("hall");
+        await TestWait.Until(() => service.ServiceName == "Main hall");
+
+        var dropped = false;
+        Client.ConnectedChanged += (_, connected) => dropped |= !connected;
+        foreach (var session in await Host.Broker.Server.GetClientsAsync())
+            if (!session.Id.StartsWith("controlx-standin"))
+                await session.DisconnectAsync(new MqttServerClientDisconnectOptions());
+        await TestWait.Until(() => dropped && Client.IsConnected);
+
+        await service.SetServiceName("Stage");
+        await TestWait.Until(() => service.ServiceName == "Stage");
         await service.Stop();
     }
 

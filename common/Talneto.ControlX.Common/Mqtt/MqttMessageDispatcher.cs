@@ -16,7 +16,8 @@ namespace Talneto.ControlX.Common.Mqtt;
 /// A handler may Subscribe and Unsubscribe while it runs. An exception from a handler is written
 /// to the console and the debug output and does not stop the other handlers or later messages.
 /// Unsubscribe(id) drops the handler; the broker filter is unsubscribed only when no other id
-/// uses the same filter. Unsubscribe(0) and unknown ids do nothing.
+/// uses the same filter. Unsubscribe(0) and unknown ids do nothing. After the client reconnects,
+/// every filter in use is subscribed again.
 ///
 /// Publishes: PublishStringAsync(topic, payload) sends UTF-8 text at QoS 1, not retained
 /// (a null payload is sent empty).
@@ -70,6 +71,7 @@ public class MqttMessageDispatcher
         if (!_isConnected)
         {
             _mqttClient.ApplicationMessageReceivedAsync += OnApplicationMessageReceivedAsync;
+            _mqttClient.ConnectedAsync += OnReconnectedAsync;
             _isConnected = true;
         }
 
@@ -84,6 +86,7 @@ public class MqttMessageDispatcher
         if (_isConnected)
         {
             _mqttClient.ApplicationMessageReceivedAsync -= OnApplicationMessageReceivedAsync;
+            _mqttClient.ConnectedAsync -= OnReconnectedAsync;
             _isConnected = false;
         }
 
@@ -242,6 +245,32 @@ public class MqttMessageDispatcher
         await _mqttClient.UnsubscribeAsync(new MqttClientUnsubscribeOptionsBuilder()
             .WithTopicFilter(topicFilter)
             .Build(), CancellationToken.None).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// The client connects with clean start, so after a reconnect the broker holds none of the
+    /// subscriptions: every filter in use, and the command channel's response topic, is
+    /// subscribed again.
+    /// </summary>
+    private async Task OnReconnectedAsync(MqttClientConnectedEventArgs args)
+    {
+        List<string> filters;
+        lock (_subscriptionsLock)
+        {
+            filters = _subscriptions.Values.Select(s => s.TopicFilter).Distinct().ToList();
+        }
+
+        if (_rpcResponseTopic is { } responseTopic)
+        {
+            filters.Add(responseTopic);
+        }
+
+        foreach (string filter in filters)
+        {
+            await _mqttClient.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
+                .WithTopicFilter(filter, MqttQualityOfServiceLevel.AtLeastOnce)
+                .Build(), CancellationToken.None).ConfigureAwait(false);
+        }
     }
 
     private async Task OnApplicationMessageReceivedAsync(MqttApplicationMessageReceivedEventArgs eventArgs)
