@@ -87,6 +87,19 @@ public class LoginFlowTests : StandInSession
     }
 
     [AvaloniaFact]
+    public async Task Groups_overview_switches_a_playing_scenario_off_on_the_stand_in()
+    {
+        var screen = await OpenScreen(NewMain(Client));
+        await TestWait.Until(() => screen.Groups.Any(g => g.PlayerTasks.Any(t => t.IsActive && t.Level > 0)));
+        var group = screen.Groups.First(g => g.PlayerTasks.Any(t => t.IsActive && t.Level > 0));
+        var task = group.PlayerTasks.First(t => t.IsActive && t.Level > 0);
+
+        await task.SetZeroCommand.Execute();
+
+        await TestWait.Until(() => Host.Groups.Groups.Single(g => g.Id == group.Id).Actions[task.Order].Level == 0);
+    }
+
+    [AvaloniaFact]
     public async Task Scheduler_and_player_switches_round_trip_through_the_stand_in()
     {
         var screen = await OpenScreen(NewMain(Client));

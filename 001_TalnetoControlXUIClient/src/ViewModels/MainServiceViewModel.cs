@@ -201,6 +201,6 @@ public partial class MainServiceViewModel : ViewModelBase
     {
         Groups.Clear();
         foreach (var (group, index) in _service.GroupsV2.OrderBy(group => group.Id).Select((group, index) => (group, index)))
-            Groups.Add(new GroupViewModel(group, index + 1));
+            Groups.Add(new GroupViewModel(group, index + 1, _service));
     }
 }

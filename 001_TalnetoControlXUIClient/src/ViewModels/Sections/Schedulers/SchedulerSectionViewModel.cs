@@ -115,7 +115,7 @@ public partial class SchedulerSectionViewModel : ServiceSection
         foreach (var group in _controlXService.GroupsV2.OrderBy(group => group.Id))
         {
             if (group.Current is { } current && group.Actions.TryGetValue(current, out var action))
-                WorkingScenarios.Add(new PlayerTaskViewModel { Name = $"{group.Name}: {action.Name}", Level = action.Level, IsActive = true });
+                WorkingScenarios.Add(new PlayerTaskViewModel(action, _controlXService) { Name = $"{group.Name}: {action.Name}", IsActive = true });
         }
     }
 }
