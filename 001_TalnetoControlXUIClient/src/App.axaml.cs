@@ -231,7 +231,7 @@ public partial class App : Application
     // The group expander and level box of the Actions section, and the row of a working scenario.
     Resources["MyMaterialExpander"] = Views.Themes.MyMaterialExpanderTheme.Create(CreateExpanderToggleButtonTheme("rotate(90deg)", "rotate(-90deg)"));
     Resources["MyFilledNumericUpDown"] = BuildNumericUpDownTheme();
-    Resources["miniPlayerTask"] = Views.MainServiceView.CreateMiniPlayerTaskTemplate();
+    Resources["miniPlayerTask"] = Views.MainServiceView.CreatePlayerTaskTemplate();
     // The history's warning colour: dark gold on the light theme, yellow on the dark one.
     Resources.ThemeDictionaries[ThemeVariant.Light] = new ResourceDictionary { ["WarningBrush"] = BuildDarkGoldenrodBrush() };
     Resources.ThemeDictionaries[ThemeVariant.Dark] = new ResourceDictionary { ["WarningBrush"] = BuildYellowBrush() };

@@ -173,7 +173,7 @@ public partial class MainServiceView : ReactiveUserControl<MainServiceViewModel>
         return root;
     }
 
-    private IDataTemplate CreatePlayerTaskTemplate()
+    internal static IDataTemplate CreatePlayerTaskTemplate()
     {
         return new FuncDataTemplate<PlayerTaskViewModel>((_, _) => BuildServiceRow());
     }

@@ -81,12 +81,6 @@ public partial class MainServiceView : ReactiveUserControl<ViewModels.MainServic
         return grid;
     }
 
-    /// <summary>
-    /// The "miniPlayerTask" row of a working scenario (dashboard, scheduler), registered by App.
-    /// </summary>
-    internal static IDataTemplate CreateMiniPlayerTaskTemplate() =>
-        new FuncDataTemplate<ViewModels.PlayerTaskViewModel>((_, _) => BuildServiceRow());
-
     private IDataTemplate CreateServiceTemplate() =>
         new FuncDataTemplate<ViewModels.MainServiceViewModel>((_, _) => BuildServicePanel());
 }
