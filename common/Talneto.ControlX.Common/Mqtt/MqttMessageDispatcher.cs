@@ -109,9 +109,7 @@ public class MqttMessageDispatcher
 
         try
         {
-            await _mqttClient.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
-                .WithTopicFilter(topicFilter, MqttQualityOfServiceLevel.AtLeastOnce)
-                .Build(), CancellationToken.None).ConfigureAwait(false);
+            await SubscribeAtBroker(topicFilter).ConfigureAwait(false);
         }
         catch
         {
@@ -175,9 +173,7 @@ public class MqttMessageDispatcher
         string responseTopic = string.Format(RpcResponseTopicPattern, commandTopic, _clientGuid);
         string? previousResponseTopic = _rpcResponseTopic;
 
-        await _mqttClient.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
-            .WithTopicFilter(responseTopic, MqttQualityOfServiceLevel.AtLeastOnce)
-            .Build(), CancellationToken.None).ConfigureAwait(false);
+        await SubscribeAtBroker(responseTopic).ConfigureAwait(false);
         _rpcResponseTopic = responseTopic;
         _rpcCommandTopic = commandTopic;
 
@@ -240,6 +236,13 @@ public class MqttMessageDispatcher
         }
     }
 
+    private async Task SubscribeAtBroker(string topicFilter)
+    {
+        await _mqttClient.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
+            .WithTopicFilter(topicFilter, MqttQualityOfServiceLevel.AtLeastOnce)
+            .Build(), CancellationToken.None).ConfigureAwait(false);
+    }
+
     private async Task UnsubscribeAtBroker(string topicFilter)
     {
         await _mqttClient.UnsubscribeAsync(new MqttClientUnsubscribeOptionsBuilder()
@@ -267,9 +270,7 @@ public class MqttMessageDispatcher
 
         foreach (string filter in filters)
         {
-            await _mqttClient.SubscribeAsync(new MqttClientSubscribeOptionsBuilder()
-                .WithTopicFilter(filter, MqttQualityOfServiceLevel.AtLeastOnce)
-                .Build(), CancellationToken.None).ConfigureAwait(false);
+            await SubscribeAtBroker(filter).ConfigureAwait(false);
         }
     }
 
