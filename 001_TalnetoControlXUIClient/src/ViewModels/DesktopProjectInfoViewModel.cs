@@ -5,7 +5,6 @@ using System.Reactive.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
-using Avalonia.Threading;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.Data.ProjectDto;
@@ -31,14 +30,9 @@ public partial class DesktopProjectInfoViewModel : ViewModelBase, IDisposable
     public DesktopProjectInfoViewModel(ControlXService service)
     {
         _service = service;
-        var uiContext = new AvaloniaSynchronizationContext();
-        Observable.FromEventPattern<ProjectDto?>(h => service.ProjectsChanged += h, h => service.ProjectsChanged -= h)
-            .ObserveOn(uiContext)
-            .Subscribe(e => OnProjectChanged(e.EventArgs))
+        UiEvents.OnUi<ProjectDto?>(h => service.ProjectsChanged += h, h => service.ProjectsChanged -= h, OnProjectChanged)
             .DisposeWith(_subscriptions);
-        Observable.FromEventPattern<bool>(h => service.BusyStateChanged += h, h => service.BusyStateChanged -= h)
-            .ObserveOn(uiContext)
-            .Subscribe(e => IsBusy = e.EventArgs)
+        UiEvents.OnUi<bool>(h => service.BusyStateChanged += h, h => service.BusyStateChanged -= h, busy => IsBusy = busy)
             .DisposeWith(_subscriptions);
         IsBusy = service.BusyState;
         OnProjectChanged(service.CurrentProject);

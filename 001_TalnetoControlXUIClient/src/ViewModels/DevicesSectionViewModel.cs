@@ -134,7 +134,7 @@ public partial class DevicesSectionViewModel : ServiceSection
     private void OnDevicesChanged(object? sender, CollectionChangedEventArgs<DeviceDto> e)
     {
         // The service raises this on its MQTT thread; the list and the bound view models change on the UI thread.
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnDevicesChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnDevicesChanged(sender, e))) return;
         switch (e.Reason)
         {
             case CollectionChangedReason.Add:

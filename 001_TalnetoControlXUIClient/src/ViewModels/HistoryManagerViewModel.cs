@@ -1,8 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
-using System.Reactive.Linq;
-using Avalonia.Threading;
 using Talneto.ControlX.Data.ServiceDto;
 using Talneto.ControlX.UIClient.Service;
 
@@ -17,7 +15,6 @@ namespace Talneto.ControlX.UIClient.ViewModels;
 public class HistoryManagerViewModel : ServiceSection
 {
     private readonly CompositeDisposable _subscriptions = new();
-    private readonly AvaloniaSynchronizationContext _uiContext = new();
     private bool _isLoaded;
 
     protected override string _headerKey { get; set; } = "History";
@@ -26,10 +23,10 @@ public class HistoryManagerViewModel : ServiceSection
 
     public HistoryManagerViewModel(ControlXService service)
     {
-        Observe<List<HistoryMessageDto>>(h => service.HistoryMessagesChanged += h, h => service.HistoryMessagesChanged -= h,
-            OnHistoryMessages);
-        Observe<HistoryMessageDto>(h => service.HistoryLastMessageReceived += h, h => service.HistoryLastMessageReceived -= h,
-            message => Add(message, _isLoaded));
+        UiEvents.OnUi<List<HistoryMessageDto>>(h => service.HistoryMessagesChanged += h, h => service.HistoryMessagesChanged -= h,
+            OnHistoryMessages).DisposeWith(_subscriptions);
+        UiEvents.OnUi<HistoryMessageDto>(h => service.HistoryLastMessageReceived += h, h => service.HistoryLastMessageReceived -= h,
+            message => Add(message, _isLoaded)).DisposeWith(_subscriptions);
 
         // A history that arrived while the service started is read after subscribing; reading it
         // twice adds nothing.
@@ -66,10 +63,4 @@ public class HistoryManagerViewModel : ServiceSection
         if (isRecent && !IsActive)
             NotifyCount++;
     }
-
-    private void Observe<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Action<T> onNext) =>
-        Observable.FromEventPattern(add, remove)
-            .ObserveOn(_uiContext)
-            .Subscribe(e => onNext(e.EventArgs))
-            .DisposeWith(_subscriptions);
 }

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
-using Avalonia.Threading;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.Data.ServiceDto;
@@ -28,7 +27,6 @@ public partial class MainServiceViewModel : ViewModelBase
 
     private readonly ControlXService _service;
     private readonly CompositeDisposable _subscriptions = new();
-    private readonly AvaloniaSynchronizationContext _uiContext = new();
     private DateTimeOffset _lastHealth;
     private ServiceSection? _selectedSection;
 
@@ -58,30 +56,30 @@ public partial class MainServiceViewModel : ViewModelBase
         };
         UserEmail = login.Username;
 
-        Observe<StateHealthEventArgs>(h => service.StateHealthChanged += h, h => service.StateHealthChanged -= h, e =>
+        UiEvents.OnUi<StateHealthEventArgs>(h => service.StateHealthChanged += h, h => service.StateHealthChanged -= h, e =>
         {
             _lastHealth = DateTimeOffset.Now;
             OnHealth(e.LastTime);
             UpdateSession();
-        });
-        Observe<bool>(h => clientService.ConnectedChanged += h, h => clientService.ConnectedChanged -= h, connected =>
+        }).DisposeWith(_subscriptions);
+        UiEvents.OnUi<bool>(h => clientService.ConnectedChanged += h, h => clientService.ConnectedChanged -= h, connected =>
         {
             IsConnected = connected;
             UpdateSession();
-        });
-        Observe<string>(h => service.ServiceNameChanged += h, h => service.ServiceNameChanged -= h, name =>
+        }).DisposeWith(_subscriptions);
+        UiEvents.OnUi<string>(h => service.ServiceNameChanged += h, h => service.ServiceNameChanged -= h, name =>
         {
             ServiceName = name;
             Title = SelectedSection?.Header ?? ServiceName;
-        });
-        Observe<string>(h => service.VersionChanged += h, h => service.VersionChanged -= h, version => Version = version);
-        Observe<DmxPlayerState>(h => service.MultiplayerStateChanged += h, h => service.MultiplayerStateChanged -= h, OnMultiplayerStateChanged);
-        Observe<bool>(h => service.SchedulerStateChanged += h, h => service.SchedulerStateChanged -= h, state => IsSchedulerEnabled = state);
-        Observe<bool>(h => service.BusyStateChanged += h, h => service.BusyStateChanged -= h, OnBusyStateChanged);
-        Observe<HardwareInfoDto>(h => service.HardwareInfoChanged += h, h => service.HardwareInfoChanged -= h, OnHardwareInfoChanged);
-        Observe<HistoryMessageDto>(h => service.HistoryLastMessageReceived += h, h => service.HistoryLastMessageReceived -= h, OnHistoryLastMessage);
-        Observe<CollectionChangedEventArgs<Data.ProjectDto.UniverseDto>>(h => service.UniversesChanged += h, h => service.UniversesChanged -= h,
-            _ => AvailableUniverseCount = service.Universes.Count);
+        }).DisposeWith(_subscriptions);
+        UiEvents.OnUi<string>(h => service.VersionChanged += h, h => service.VersionChanged -= h, version => Version = version).DisposeWith(_subscriptions);
+        UiEvents.OnUi<DmxPlayerState>(h => service.MultiplayerStateChanged += h, h => service.MultiplayerStateChanged -= h, OnMultiplayerStateChanged).DisposeWith(_subscriptions);
+        UiEvents.OnUi<bool>(h => service.SchedulerStateChanged += h, h => service.SchedulerStateChanged -= h, state => IsSchedulerEnabled = state).DisposeWith(_subscriptions);
+        UiEvents.OnUi<bool>(h => service.BusyStateChanged += h, h => service.BusyStateChanged -= h, OnBusyStateChanged).DisposeWith(_subscriptions);
+        UiEvents.OnUi<HardwareInfoDto>(h => service.HardwareInfoChanged += h, h => service.HardwareInfoChanged -= h, OnHardwareInfoChanged).DisposeWith(_subscriptions);
+        UiEvents.OnUi<HistoryMessageDto>(h => service.HistoryLastMessageReceived += h, h => service.HistoryLastMessageReceived -= h, OnHistoryLastMessage).DisposeWith(_subscriptions);
+        UiEvents.OnUi<CollectionChangedEventArgs<Data.ProjectDto.UniverseDto>>(h => service.UniversesChanged += h, h => service.UniversesChanged -= h,
+            _ => AvailableUniverseCount = service.Universes.Count).DisposeWith(_subscriptions);
 
         // Group and action changes come in bursts; the overview is rebuilt once per burst.
         Observable.Merge(
@@ -90,14 +88,12 @@ public partial class MainServiceViewModel : ViewModelBase
                 Observable.FromEventPattern<CollectionChangedEventArgs<Common.MultiplayerDto.DmxPlayerTaskDto>>(
                     h => service.ActionsChanged += h, h => service.ActionsChanged -= h).Select(_ => true))
             .Throttle(TimeSpan.FromMilliseconds(200))
-            .ObserveOn(_uiContext)
-            .Subscribe(_ => RefreshGroups())
+            .OnUi(_ => RefreshGroups())
             .DisposeWith(_subscriptions);
 
         // Without heartbeats nothing else would notice that the controller is gone.
         Observable.Interval(TimeSpan.FromSeconds(1))
-            .ObserveOn(_uiContext)
-            .Subscribe(_ => UpdateSession())
+            .OnUi(_ => UpdateSession())
             .DisposeWith(_subscriptions);
 
         // Values that arrived while the service started are read after subscribing, so none falls
@@ -172,12 +168,6 @@ public partial class MainServiceViewModel : ViewModelBase
             section.Deactivate();
         await _service.Stop();
     }
-
-    private void Observe<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Action<T> onNext) =>
-        Observable.FromEventPattern(add, remove)
-            .ObserveOn(_uiContext)
-            .Subscribe(e => onNext(e.EventArgs))
-            .DisposeWith(_subscriptions);
 
     private void OnMultiplayerStateChanged(DmxPlayerState state) => IsMultiplayerEnabled = state != DmxPlayerState.Stopped;
 

@@ -1,9 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
-using System.Reactive.Linq;
 using Avalonia.Media.Imaging;
-using Avalonia.Threading;
 using Talneto.ControlX.Data.ProjectDto;
 using Talneto.ControlX.UIClient.Service;
 using Talneto.ControlX.UIClient.Service.Common.EventsArgs;
@@ -25,10 +23,8 @@ public class RastersSectionViewModel : ServiceSection
     public RastersSectionViewModel(ControlXService service)
     {
         _service = service;
-        Observable.FromEventPattern<CollectionChangedEventArgs<RasterDto>>(
-                h => service.RastersChanged += h, h => service.RastersChanged -= h)
-            .ObserveOn(new AvaloniaSynchronizationContext())
-            .Subscribe(_ => RefreshRasters())
+        UiEvents.OnUi<CollectionChangedEventArgs<RasterDto>>(
+                h => service.RastersChanged += h, h => service.RastersChanged -= h, _ => RefreshRasters())
             .DisposeWith(_subscriptions);
         RefreshRasters();
     }

@@ -1,6 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Reactive.Linq;
-using Avalonia.Threading;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.UIClient.Service;
 using Talneto.ControlX.UIClient.Service.Common;
@@ -24,11 +22,10 @@ public partial class SelectServiceViewModel : ViewModelBase, IDisposable
         _opened = opened;
         Services = new ObservableCollection<ControlXServiceDescriptor>(clientService.AvailableServices);
         // The list changes on MQTT threads; the collection is changed on the UI thread.
-        _subscription = Observable.FromEventPattern<CollectionChangedEventArgs<ControlXServiceDescriptor>>(
-                handler => clientService.AvailableServicesChanged += handler,
-                handler => clientService.AvailableServicesChanged -= handler)
-            .ObserveOn(new AvaloniaSynchronizationContext())
-            .Subscribe(e => OnServicesChanged(e.EventArgs));
+        _subscription = UiEvents.OnUi<CollectionChangedEventArgs<ControlXServiceDescriptor>>(
+            handler => clientService.AvailableServicesChanged += handler,
+            handler => clientService.AvailableServicesChanged -= handler,
+            OnServicesChanged);
     }
 
     public ObservableCollection<ControlXServiceDescriptor> Services { get; }

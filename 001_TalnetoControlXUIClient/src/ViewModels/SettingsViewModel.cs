@@ -158,7 +158,7 @@ public partial class SettingsViewModel: ServiceSection
     /// </summary>
     private void OnHealthChanged(object? sender, StateHealthEventArgs e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnHealthChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnHealthChanged(sender, e))) return;
         if (_controlXService.StartAt != null)
         {
             DateTimeOffset timeUp = e.LastTime;
@@ -168,7 +168,7 @@ public partial class SettingsViewModel: ServiceSection
     }
     private void OnServiceNameChanged(object? sender, string e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnServiceNameChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnServiceNameChanged(sender, e))) return;
         // _serviceName is updated together with the edit field, so after a rename the edit box
         // equals the stored name and ApplyServiceName becomes disabled again.
         EditServiceName = _serviceName = e;
@@ -176,19 +176,19 @@ public partial class SettingsViewModel: ServiceSection
     
     private void OnUseArtNetBroadcastChanged(object? sender, bool e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnUseArtNetBroadcastChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnUseArtNetBroadcastChanged(sender, e))) return;
         ArtNetUseBroadcast = e;
     }
     
     private void OnUseArtNetSyncChanged(object? sender, bool e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnUseArtNetSyncChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnUseArtNetSyncChanged(sender, e))) return;
         ArtNetUseSync = e;
     }
     
     private void OnTimeoutChanged(object? sender, int? e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnTimeoutChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnTimeoutChanged(sender, e))) return;
         // A null timeout becomes an empty string, which fails validation and disables
         // ApplyPartsizeTimeout.
         Timeout = e?.ToString() ?? string.Empty;
@@ -196,13 +196,13 @@ public partial class SettingsViewModel: ServiceSection
     
     private void OnPartSizeChanged(object? sender, int? e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnPartSizeChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnPartSizeChanged(sender, e))) return;
         PartSize = e;
     }
 
     private void OnArtNetIpAddressChanged(object? sender, string e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnArtNetIpAddressChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnArtNetIpAddressChanged(sender, e))) return;
         // If the address is not in the interface list, a placeholder entry keeps ArtNetIpAddress
         // non-null, so the Address reads elsewhere stay valid.
         ArtNetIpAddress = GetFromAvailable(e) ?? CreateEmpty(e);
@@ -210,7 +210,7 @@ public partial class SettingsViewModel: ServiceSection
     
     private void OnAvailableIpChanged(object? sender, List<LanInfoDto> e)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnAvailableIpChanged(sender, e)); return; }
+        if (UiEvents.PostedToUi(() => OnAvailableIpChanged(sender, e))) return;
         AvailableIps = e.ToList();
         // After the list is replaced, the current address is re-resolved so it points at the
         // matching entry in the new list, or at a placeholder if the address is absent.
@@ -220,13 +220,13 @@ public partial class SettingsViewModel: ServiceSection
 
     private void OnLicenseInfoChanged(object? sender, LicenseInfoDto licenseInfo)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnLicenseInfoChanged(sender, licenseInfo)); return; }
+        if (UiEvents.PostedToUi(() => OnLicenseInfoChanged(sender, licenseInfo))) return;
         LicenseInfo = licenseInfo;
     }
 
     private void OnHardwareInfoChanged(object? sender, HardwareInfoDto? hardwareInfo)
     {
-        if (!Dispatcher.UIThread.CheckAccess()) { Dispatcher.UIThread.Post(() => OnHardwareInfoChanged(sender, hardwareInfo)); return; }
+        if (UiEvents.PostedToUi(() => OnHardwareInfoChanged(sender, hardwareInfo))) return;
         SystemInfo = hardwareInfo?.SystemInfo ?? string.Empty;
     }
 

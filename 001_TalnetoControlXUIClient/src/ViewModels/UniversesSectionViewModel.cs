@@ -2,9 +2,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
-using System.Reactive.Linq;
 using Avalonia.Media;
-using Avalonia.Threading;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.Data.ProjectDto;
@@ -24,7 +22,6 @@ public partial class UniversesSectionViewModel : ServiceSection
 {
     private readonly ControlXService _service;
     private readonly CompositeDisposable _subscriptions = new();
-    private readonly AvaloniaSynchronizationContext _uiContext = new();
     private readonly byte[] _data = new byte[UniverseViewModel.UniverseSize];
     private List<LampViewModel> _lamps = [];
     private UniverseViewModel? _selectedUniverse;
@@ -38,15 +35,11 @@ public partial class UniversesSectionViewModel : ServiceSection
     {
         _service = service;
 
-        Observable.FromEventPattern<CollectionChangedEventArgs<UniverseDto>>(
-                h => service.UniversesChanged += h, h => service.UniversesChanged -= h)
-            .ObserveOn(_uiContext)
-            .Subscribe(_ => RefreshUniverses())
+        UiEvents.OnUi<CollectionChangedEventArgs<UniverseDto>>(
+                h => service.UniversesChanged += h, h => service.UniversesChanged -= h, _ => RefreshUniverses())
             .DisposeWith(_subscriptions);
-        Observable.FromEventPattern<UniverseDataEventArgs>(
-                h => service.UniversesDataReceived += h, h => service.UniversesDataReceived -= h)
-            .ObserveOn(_uiContext)
-            .Subscribe(e => OnData(e.EventArgs))
+        UiEvents.OnUi<UniverseDataEventArgs>(
+                h => service.UniversesDataReceived += h, h => service.UniversesDataReceived -= h, OnData)
             .DisposeWith(_subscriptions);
         this.WhenAnyValue(x => x.IsColorized).Subscribe(_ => UpdateBuffer()).DisposeWith(_subscriptions);
         this.WhenAnyValue(x => x.SelectedDataFormat).Subscribe(_ => UpdateBuffer()).DisposeWith(_subscriptions);

@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using Avalonia.Threading;
 using Talneto.ControlX.Common.MultiplayerDto;
 using Talneto.ControlX.Data.MultiplayerDto;
 using Talneto.ControlX.UIClient.Service;
@@ -35,8 +34,7 @@ public class ActionsSectionViewModel : ServiceSection
                     h => service.GroupsV2Changed += h, h => service.GroupsV2Changed -= h).Select(e => (Action)(() => OnGroupChanged(e.EventArgs))),
                 Observable.FromEventPattern<CollectionChangedEventArgs<DmxPlayerTaskDto>>(
                     h => service.ActionsChanged += h, h => service.ActionsChanged -= h).Select(e => (Action)(() => OnActionChanged(e.EventArgs))))
-            .ObserveOn(new AvaloniaSynchronizationContext())
-            .Subscribe(apply =>
+            .OnUi(apply =>
             {
                 apply();
                 _changed.OnNext(Unit.Default);

@@ -21,7 +21,6 @@ public partial class ImportExportViewModel : ServiceSection
 {
     private readonly ControlXService _service;
     private readonly CompositeDisposable _subscriptions = new();
-    private readonly AvaloniaSynchronizationContext _uiContext = new();
     private bool _uploadCompleted;
 
     protected override string _headerKey { get; set; } = "ImportExport";
@@ -49,36 +48,36 @@ public partial class ImportExportViewModel : ServiceSection
             (folder, downloading) => !string.IsNullOrWhiteSpace(folder) && !downloading);
         _canCancelDownload = this.WhenAnyValue(vm => vm.IsDownloading);
 
-        Observe(h => service.UploadStarted += h, h => service.UploadStarted -= h, () => UploadPercent = 0);
-        Observe<UploadProgressArgs>(h => service.UploadProgress += h, h => service.UploadProgress -= h, e =>
+        UiEvents.OnUi(h => service.UploadStarted += h, h => service.UploadStarted -= h, () => UploadPercent = 0).DisposeWith(_subscriptions);
+        UiEvents.OnUi<UploadProgressArgs>(h => service.UploadProgress += h, h => service.UploadProgress -= h, e =>
         {
             UploadPercent = Percent(e);
             UploadStatus = string.Format(LocalizationManager.Localizer["IEImportSending"], e.CurrentPart, e.TotalParts);
-        });
-        Observe(h => service.UploadCompleted += h, h => service.UploadCompleted -= h, () =>
+        }).DisposeWith(_subscriptions);
+        UiEvents.OnUi(h => service.UploadCompleted += h, h => service.UploadCompleted -= h, () =>
         {
             _uploadCompleted = true;
             UploadStatus = LocalizationManager.Localizer["IEImportSent"];
-        });
+        }).DisposeWith(_subscriptions);
         // The controller reports its stages of applying the file; the last one has IsFinish.
-        Observe<FileOperationData>(h => service.FileOperationDataReceived += h, h => service.FileOperationDataReceived -= h,
-            data => UploadStatus = LocalizationManager.Localizer[data.IsFinish ? "IEImportFinished" : "IEImportApplying"]);
+        UiEvents.OnUi<FileOperationData>(h => service.FileOperationDataReceived += h, h => service.FileOperationDataReceived -= h,
+            data => UploadStatus = LocalizationManager.Localizer[data.IsFinish ? "IEImportFinished" : "IEImportApplying"]).DisposeWith(_subscriptions);
 
-        Observe(h => service.DownloadStarted += h, h => service.DownloadStarted -= h,
-            () => DownloadStatus = LocalizationManager.Localizer["IEDownloadReceiving"]);
-        Observe<UploadProgressArgs>(h => service.DownloadProgress += h, h => service.DownloadProgress -= h,
-            e => DownloadPercent = Percent(e));
-        Observe(h => service.DownloadCompleted += h, h => service.DownloadCompleted -= h, () =>
+        UiEvents.OnUi(h => service.DownloadStarted += h, h => service.DownloadStarted -= h,
+            () => DownloadStatus = LocalizationManager.Localizer["IEDownloadReceiving"]).DisposeWith(_subscriptions);
+        UiEvents.OnUi<UploadProgressArgs>(h => service.DownloadProgress += h, h => service.DownloadProgress -= h,
+            e => DownloadPercent = Percent(e)).DisposeWith(_subscriptions);
+        UiEvents.OnUi(h => service.DownloadCompleted += h, h => service.DownloadCompleted -= h, () =>
         {
             IsDownloading = false;
             DownloadPercent = 100;
             DownloadStatus = string.Format(LocalizationManager.Localizer["IEDownloadCompleted"], DownloadFolder);
-        });
-        Observe<string>(h => service.DownloadCancelled += h, h => service.DownloadCancelled -= h, reason =>
+        }).DisposeWith(_subscriptions);
+        UiEvents.OnUi<string>(h => service.DownloadCancelled += h, h => service.DownloadCancelled -= h, reason =>
         {
             IsDownloading = false;
             DownloadStatus = string.Format(LocalizationManager.Localizer["IEDownloadCancelled"], reason);
-        });
+        }).DisposeWith(_subscriptions);
     }
 
     [ReactiveCommand(CanExecute = nameof(_canImport))]
@@ -142,16 +141,4 @@ public partial class ImportExportViewModel : ServiceSection
     }
 
     private static int Percent(UploadProgressArgs e) => e.TotalParts == 0 ? 100 : e.CurrentPart * 100 / e.TotalParts;
-
-    private void Observe(Action<EventHandler> add, Action<EventHandler> remove, Action onNext) =>
-        Observable.FromEventPattern(add, remove)
-            .ObserveOn(_uiContext)
-            .Subscribe(_ => onNext())
-            .DisposeWith(_subscriptions);
-
-    private void Observe<T>(Action<EventHandler<T>> add, Action<EventHandler<T>> remove, Action<T> onNext) =>
-        Observable.FromEventPattern(add, remove)
-            .ObserveOn(_uiContext)
-            .Subscribe(e => onNext(e.EventArgs))
-            .DisposeWith(_subscriptions);
 }

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
-using Avalonia.Threading;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.Common.MultiplayerDto;
 using Talneto.ControlX.Data.MultiplayerDto;
@@ -21,7 +20,6 @@ public partial class SchedulerSectionViewModel : ServiceSection
 {
     private readonly ControlXService _controlXService;
     private readonly CompositeDisposable _subscriptions = new();
-    private readonly AvaloniaSynchronizationContext _uiContext = new();
 
     /// <summary>
     /// The job being edited (a copy, or a new job); null while the cards are shown.
@@ -35,9 +33,7 @@ public partial class SchedulerSectionViewModel : ServiceSection
         _controlXService = controlXService;
         JobsCollection = new JobsCollectionViewModel(Jobs, controlXService, snackbarService);
 
-        Observable.FromEventPattern<CollectionChangedEventArgs<JobDto>>(h => controlXService.JobsChanged += h, h => controlXService.JobsChanged -= h)
-            .ObserveOn(_uiContext)
-            .Subscribe(e => OnJobsChanged(e.EventArgs))
+        UiEvents.OnUi<CollectionChangedEventArgs<JobDto>>(h => controlXService.JobsChanged += h, h => controlXService.JobsChanged -= h, OnJobsChanged)
             .DisposeWith(_subscriptions);
 
         // Group and action changes come in bursts; the running scenarios are rebuilt once per burst.
@@ -47,8 +43,7 @@ public partial class SchedulerSectionViewModel : ServiceSection
                 Observable.FromEventPattern<CollectionChangedEventArgs<DmxPlayerTaskDto>>(
                     h => controlXService.ActionsChanged += h, h => controlXService.ActionsChanged -= h).Select(_ => true))
             .Throttle(TimeSpan.FromMilliseconds(200))
-            .ObserveOn(_uiContext)
-            .Subscribe(_ => RefreshWorkingScenarios())
+            .OnUi(_ => RefreshWorkingScenarios())
             .DisposeWith(_subscriptions);
 
         // Read after subscribing, so no job falls between the two; AddOrUpdate matches by JobId.

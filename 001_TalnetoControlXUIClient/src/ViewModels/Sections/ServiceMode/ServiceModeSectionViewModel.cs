@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
-using Avalonia.Threading;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.Data.ProjectDto;
@@ -39,11 +38,10 @@ public partial class ServiceModeSectionViewModel : ServiceSection
         ];
         _currentTask = Tasks[0];
 
-        Observable.FromEventPattern<CollectionChangedEventArgs<UniverseDto>>(
+        UiEvents.OnUi<CollectionChangedEventArgs<UniverseDto>>(
                 handler => service.UniversesChanged += handler,
-                handler => service.UniversesChanged -= handler)
-            .ObserveOn(new AvaloniaSynchronizationContext())
-            .Subscribe(_ => RefreshUniverses())
+                handler => service.UniversesChanged -= handler,
+                _ => RefreshUniverses())
             .DisposeWith(_subscriptions);
         RefreshUniverses();
     }

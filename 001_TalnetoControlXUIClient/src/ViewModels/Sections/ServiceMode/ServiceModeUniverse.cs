@@ -1,5 +1,3 @@
-using System.Reactive.Linq;
-using Avalonia.Threading;
 using Talneto.ControlX.UIClient.Service;
 
 namespace Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
@@ -19,11 +17,10 @@ public class ServiceModeUniverse : IDisposable
     {
         _service = service;
         // The echo arrives on an MQTT thread; the buffers it fills are bound by the views.
-        _dataSubscription = Observable.FromEventPattern<byte[]>(
-                handler => service.ServiceDataReceived += handler,
-                handler => service.ServiceDataReceived -= handler)
-            .ObserveOn(new AvaloniaSynchronizationContext())
-            .Subscribe(e => Task?.SetBuffer(e.EventArgs));
+        _dataSubscription = UiEvents.OnUi<byte[]>(
+            handler => service.ServiceDataReceived += handler,
+            handler => service.ServiceDataReceived -= handler,
+            data => Task?.SetBuffer(data));
     }
 
     /// <summary>The universes the frame goes to.</summary>
