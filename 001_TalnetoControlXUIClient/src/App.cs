@@ -13,7 +13,7 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 using Avalonia.Xaml.Interactivity;
-using Talneto.ControlX.UIClient.Views.Controls;
+using Talneto.ControlX.UIClient.Views.Behaviours;
 using Material.Styles.Assists;
 using Material.Styles.Controls;
 
@@ -95,15 +95,16 @@ namespace Talneto.ControlX.UIClient
             textBox.SetValue(StyledElement.ThemeProperty, Current?.FindResource("MaterialOnlyPresenterTextBox") as ControlTheme, BindingPriority.Template);
 
             var behaviors = Interaction.GetBehaviors(textBox);
-            var numberOnlyBehavior = new NumberTextBoxBehavior();
-            // Maximum is bound through the nearest NumericUpDown ancestor, and Minimum below
-            // through the template binding. Both bounds feed the digits-only behaviour, so typed
+            var numberOnlyBehavior = new NumberOnlyTextBoxBehavior();
+            // Maximum and Minimum are bound through the text box's templated parent, the
+            // NumericUpDown: the behaviour is outside the visual tree, so it has neither an ancestor
+            // nor a templated parent of its own. Both bounds feed the digits-only behaviour, so typed
             // input stays within the field's range.
-            numberOnlyBehavior.Bind(NumberTextBoxBehavior.MaximumProperty, new Binding("TemplatedParent.Maximum")
+            numberOnlyBehavior.Bind(NumberOnlyTextBoxBehavior.MaximumProperty, new Binding("TemplatedParent.Maximum")
             {
                 Source = textBox
             });
-            numberOnlyBehavior[~NumberTextBoxBehavior.MinimumProperty] = new TemplateBinding(NumericUpDown.MinimumProperty);
+            numberOnlyBehavior[!NumberOnlyTextBoxBehavior.MinimumProperty] = new Binding("TemplatedParent.Minimum") { Source = textBox };
             behaviors.Add(numberOnlyBehavior);
 
             return rootPanel;

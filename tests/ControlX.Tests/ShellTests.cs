@@ -8,13 +8,11 @@ using Avalonia.Styling;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DialogHostAvalonia;
-using Avalonia.Xaml.Interactivity;
 using Talneto.ControlX.UIClient;
 using Talneto.ControlX.UIClient.Settings;
 using Talneto.ControlX.UIClient.Utils.PlatformProviders;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
-using Talneto.ControlX.UIClient.Views.Controls;
 using Talneto.LocalizationService.Core.Localization;
 
 namespace ControlX.Tests;
@@ -99,23 +97,24 @@ public class ShellTests
     }
 
     [AvaloniaFact]
-    public void Number_behaviour_takes_digits_in_range_and_length_only()
+    public void Number_field_takes_digits_that_can_reach_its_range_only()
     {
-        var textBox = new TextBox();
-        var behavior = new NumberTextBoxBehavior { Minimum = 0, Maximum = 300, MaxLenght = 3, IsLeadingZeroAllow = false };
-        Interaction.GetBehaviors(textBox).Add(behavior);
-        var window = new Window { Content = textBox };
+        var field = new NumericUpDown { Minimum = 100, Maximum = 512, FormatString = "0" };
+        var window = new Window { Content = field };
         window.Show();
+        var textBox = field.FindDescendantOfType<TextBox>()!;
         textBox.Focus();
 
-        foreach (var key in new[] { "a", "0", "4", "2", "9" })
+        // "6" can only become 6, 60-69 or 600 and more; "1" and "10" are below 100 but more
+        // digits bring them into it; a fourth digit passes 512.
+        foreach (var key in new[] { "a", "6", "1", "0", "5", "9" })
             window.KeyTextInput(key);
-        Assert.Equal("42", textBox.Text);
+        Assert.Equal("105", textBox.Text);
 
-        behavior.Maximum = 100000;
-        window.KeyTextInput("9");
-        window.KeyTextInput("1");
-        Assert.Equal("429", textBox.Text);
+        textBox.Text = "";
+        foreach (var key in new[] { "6", "5", "1", "3", "2" })
+            window.KeyTextInput(key);
+        Assert.Equal("512", textBox.Text);
         window.Close();
     }
 }
