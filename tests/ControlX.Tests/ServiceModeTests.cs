@@ -1,7 +1,9 @@
 using System.Collections.Concurrent;
 using System.Reactive.Linq;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
@@ -193,6 +195,31 @@ public class ServiceModeTests : StandInSession
         Dispatcher.UIThread.RunJobs();
         Assert.Single(window.GetVisualDescendants().OfType<ByAddressSettingsControl>());
         Assert.Equal(512, window.GetVisualDescendants().OfType<ListBoxItem>().Count());
+        window.Close();
+        section.Deactivate();
+    }
+
+    [AvaloniaFact]
+    public void Range_fields_keep_start_and_length_inside_the_frame()
+    {
+        var section = OpenSection<OverflowTask>();
+        var overflow = (OverflowTask)section.CurrentTask;
+        var window = Show(new ServiceModeSectionView { DataContext = section }, 1200, 800);
+        var fields = window.GetVisualDescendants().OfType<RangeControl>().Single().GetVisualDescendants().OfType<NumericUpDown>().ToArray();
+
+        // The Up key stops at each field's maximum, which follows the other field.
+        void PressUp(NumericUpDown field, int times)
+        {
+            field.FindDescendantOfType<TextBox>()!.Focus();
+            for (var i = 0; i < times; i++)
+                window.KeyPressQwerty(PhysicalKey.ArrowUp, RawInputModifiers.None);
+        }
+        fields[1].Value = 8;
+        fields[0].Value = 500;
+        PressUp(fields[0], 10);
+        Assert.Equal(505, overflow.RangeStart);
+        PressUp(fields[1], 4);
+        Assert.Equal(8, overflow.RangeLenght);
         window.Close();
         section.Deactivate();
     }

@@ -1,4 +1,5 @@
 using Avalonia.Media;
+using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Talneto.LocalizationService.Core.Localization;
 
@@ -28,7 +29,14 @@ public abstract partial class ServiceTaskViewModel : ViewModelBase
     {
         Universe = serviceModeUniverse;
         Buffer = Enumerable.Range(1, FrameSize).Select(address => new ServiceModeAddressViewModel { Address = address }).ToArray();
+        this.WhenAnyValue(viewModel => viewModel.RangeStart).Subscribe(_ => this.RaisePropertyChanged(nameof(RangeLenghtMaximum)));
+        this.WhenAnyValue(viewModel => viewModel.RangeLenght).Subscribe(_ => this.RaisePropertyChanged(nameof(RangeStartMaximum)));
     }
+
+    /// <summary>Each bound of the range follows the other, so start + length - 1 stays within the frame.</summary>
+    public int RangeStartMaximum => FrameSize + 1 - RangeLenght;
+
+    public int RangeLenghtMaximum => FrameSize + 1 - RangeStart;
 
     protected abstract string _headerKey { get; }
 
