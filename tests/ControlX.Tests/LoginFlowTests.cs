@@ -145,5 +145,8 @@ public class LoginFlowTests : StandInSession
 
         next.IsRememberMe = false;
         Assert.Null(ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!.RememberedLogin);
+        // Turned on again without logging in, it keeps the remembered login.
+        next.IsRememberMe = true;
+        Assert.Equal("cx", ControlXClientStorage.LoadObject<UserSettings>(MainViewModel.UserSettingsKey)!.RememberedLogin?.Username);
     }
 }

@@ -3,7 +3,9 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Talneto.ControlX.UIClient.LayoutManager;
+using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
+using Talneto.LocalizationService.Core.Localization;
 
 namespace ControlX.Tests;
 
@@ -34,7 +36,19 @@ public class MainServiceViewTests : StandInSession
         LayoutManagerCoreViewModel.Instance.IsSimpleMode = true;
         Dispatcher.UIThread.RunJobs();
         Assert.DoesNotContain(switches, s => s.IsEffectivelyVisible);
+        // Simple mode lists the sections whose views change in it.
+        string[] Listed() => sectionList.GetVisualDescendants().OfType<ListBoxItem>().Where(item => item.IsVisible)
+            .Select(item => ((ServiceSection)item.DataContext!).Header).ToArray();
+        Assert.Equal(["Dashboard", "Actions", "Scheduler"], Listed());
         LayoutManagerCoreViewModel.Instance.IsSimpleMode = false;
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal(10, Listed().Length);
+
+        // The title follows the section header into another language.
+        LocalizationManager.Localizer.SwitchLanguage("zh-CN");
+        Assert.Equal(screen.SelectedSection!.Header, screen.Title);
+        Assert.NotEqual("Dashboard", screen.Title);
+        LocalizationManager.Localizer.SwitchLanguage("en-US");
         window.Close();
     }
 }

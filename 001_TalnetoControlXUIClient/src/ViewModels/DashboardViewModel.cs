@@ -17,6 +17,7 @@ public class DashboardViewModel : ServiceSection
 
     public DashboardViewModel(ControlXService service)
     {
+        IsSimple = true;
         _actions = new ActionsSectionViewModel(service);
         ProjectInfo = new DesktopProjectInfoViewModel(service);
         _changedSubscription = _actions.Changed.Subscribe(_ => UpdateWorkingScenarios());

@@ -116,6 +116,8 @@ public partial class MainServiceViewModel : ViewModelBase
             section.Activate();
         SelectedSection = Sections.FirstOrDefault();
         Title = SelectedSection?.Header ?? ServiceName;
+        // The title follows the selected section's header, which follows the language.
+        this.WhenAnyValue(viewModel => viewModel.SelectedSection!.Header).Subscribe(header => Title = header).DisposeWith(_subscriptions);
         UpdateSession();
     }
 

@@ -65,10 +65,11 @@ public partial class MainViewModel : ViewModelBase
             _loginOptions = options;
             SaveRememberedLogin();
         });
-        // "Remember me" fills the login fields from the last run.
+        // "Remember me" fills the login fields from the last run, and keeps them as the last login.
         if (userSettings.RememberedLogin is { } remembered)
         {
             _login.Fill(remembered);
+            _loginOptions = remembered;
             IsRememberMe = true;
         }
         this.WhenAnyValue(viewModel => viewModel.IsRememberMe).Skip(1).Subscribe(_ => SaveRememberedLogin());

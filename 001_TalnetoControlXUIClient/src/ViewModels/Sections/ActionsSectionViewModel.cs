@@ -27,6 +27,7 @@ public class ActionsSectionViewModel : ServiceSection
     public ActionsSectionViewModel(ControlXService service)
     {
         _service = service;
+        IsSimple = true;
         ContextMenu = new ActionsContextMenu(service);
 
         Observable.Merge(

@@ -31,6 +31,7 @@ public partial class SchedulerSectionViewModel : ServiceSection
     public SchedulerSectionViewModel(ControlXService controlXService, SnackbarService snackbarService)
     {
         _controlXService = controlXService;
+        IsSimple = true;
         JobsCollection = new JobsCollectionViewModel(Jobs, controlXService, snackbarService);
 
         UiEvents.OnUi<CollectionChangedEventArgs<JobDto>>(h => controlXService.JobsChanged += h, h => controlXService.JobsChanged -= h, OnJobsChanged)
