@@ -48,6 +48,14 @@ public partial class ServiceModeSectionViewModel : ServiceSection
 
     public IReadOnlyList<ServiceTaskViewModel> Tasks { get; }
 
+    /// <summary>The task headers follow the language with the section's (the base constructor runs this before Tasks is set).</summary>
+    protected override void OnLanguageChanged()
+    {
+        base.OnLanguageChanged();
+        foreach (var task in Tasks ?? [])
+            task.RaisePropertyChanged(nameof(ServiceTaskViewModel.Header));
+    }
+
     /// <summary>The project's universes, each ticked when the frame goes to it.</summary>
     public ObservableCollection<TargetUniverseItem> TargetUniverses { get; } = new();
 
