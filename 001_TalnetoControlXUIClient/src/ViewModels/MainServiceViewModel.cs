@@ -115,8 +115,8 @@ public partial class MainServiceViewModel : ViewModelBase
         foreach (var section in Sections)
             section.Activate();
         SelectedSection = Sections.FirstOrDefault();
-        Title = SelectedSection?.Header ?? ServiceName;
-        // The title follows the selected section's header, which follows the language.
+        // The title follows the selected section's header, which follows the language; the
+        // subscription sets it at once.
         this.WhenAnyValue(viewModel => viewModel.SelectedSection!.Header).Subscribe(header => Title = header).DisposeWith(_subscriptions);
         UpdateSession();
     }
