@@ -4,6 +4,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Talneto.ControlX.UIClient.LayoutManager;
 using Talneto.ControlX.UIClient.ViewModels;
+using Talneto.ControlX.UIClient.ViewModels.Sections.ServiceMode;
 using Talneto.ControlX.UIClient.Views;
 using Talneto.LocalizationService.Core.Localization;
 
@@ -44,11 +45,18 @@ public class MainServiceViewTests : StandInSession
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(10, Listed().Length);
 
-        // The title follows the section header into another language.
+        // The title follows the section header into another language; the service-mode tabs take their new widths.
+        screen.SelectedSection = screen.Sections.OfType<ServiceModeSectionViewModel>().Single();
+        Dispatcher.UIThread.RunJobs();
+        bool TabsFit() => view.GetVisualDescendants().OfType<TabItem>().All(tab => tab.Bounds.Width == tab.DesiredSize.Width);
         LocalizationManager.Localizer.SwitchLanguage("zh-CN");
+        Dispatcher.UIThread.RunJobs();
         Assert.Equal(screen.SelectedSection!.Header, screen.Title);
-        Assert.NotEqual("Dashboard", screen.Title);
+        Assert.NotEqual("Service mode", screen.Title);
+        Assert.True(TabsFit());
         LocalizationManager.Localizer.SwitchLanguage("en-US");
+        Dispatcher.UIThread.RunJobs();
+        Assert.True(TabsFit());
         window.Close();
     }
 }

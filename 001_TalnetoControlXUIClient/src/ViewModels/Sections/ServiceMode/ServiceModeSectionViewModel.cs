@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Reactive.Disposables;
 using System.Reactive.Disposables.Fluent;
 using System.Reactive.Linq;
+using Avalonia.Threading;
 using ReactiveUI;
 using ReactiveUI.SourceGenerators;
 using Talneto.ControlX.Data.ProjectDto;
@@ -48,12 +49,19 @@ public partial class ServiceModeSectionViewModel : ServiceSection
 
     public IReadOnlyList<ServiceTaskViewModel> Tasks { get; }
 
-    /// <summary>The task headers follow the language with the section's (the base constructor runs this before Tasks is set).</summary>
+    /// <summary>
+    /// The task headers follow the language with the section's (the base constructor runs this before Tasks is set).
+    /// They change after the switch's layout pass: changed within it, the tab strip is measured again inside its
+    /// resized parent, which does not arrange it again, so the tabs kept their old widths.
+    /// </summary>
     protected override void OnLanguageChanged()
     {
         base.OnLanguageChanged();
-        foreach (var task in Tasks ?? [])
-            task.RaisePropertyChanged(nameof(ServiceTaskViewModel.Header));
+        Dispatcher.UIThread.Post(() =>
+        {
+            foreach (var task in Tasks ?? [])
+                task.RaisePropertyChanged(nameof(ServiceTaskViewModel.Header));
+        }, DispatcherPriority.Background);
     }
 
     /// <summary>The project's universes, each ticked when the frame goes to it.</summary>
