@@ -50,16 +50,18 @@ public partial class ServiceModeSectionViewModel : ServiceSection
     public IReadOnlyList<ServiceTaskViewModel> Tasks { get; }
 
     /// <summary>
-    /// The task headers follow the language with the section's (the base constructor runs this before Tasks is set).
-    /// They change after the switch's layout pass: changed within it, the tab strip is measured again inside its
-    /// resized parent, which does not arrange it again, so the tabs kept their old widths.
+    /// The task headers follow the language with the section's. They change after the switch's layout pass: changed
+    /// within it, the tab strip is measured again inside its resized parent, which does not arrange it again, so the
+    /// tabs kept their old widths.
     /// </summary>
     protected override void OnLanguageChanged()
     {
         base.OnLanguageChanged();
+        if (Tasks == null) // the base constructor runs this before Tasks is set
+            return;
         Dispatcher.UIThread.Post(() =>
         {
-            foreach (var task in Tasks ?? [])
+            foreach (var task in Tasks)
                 task.RaisePropertyChanged(nameof(ServiceTaskViewModel.Header));
         }, DispatcherPriority.Background);
     }
