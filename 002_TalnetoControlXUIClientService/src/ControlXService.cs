@@ -532,8 +532,21 @@ public class ControlXService
         _mqttFileUploader.UploadFileCompleted += uploadCompleted;
 
         // The operation string ("create", "update" or "restore") travels with the file. The public
-        // wrappers discard this result.
-        return await _mqttFileUploader.UploadFile(filename, operation, cancellationToken);
+        // wrappers discard this result. An upload that fails, throws or is cancelled gets no
+        // finish stage, so its stage subscription and handlers are removed here.
+        bool uploaded = false;
+        try
+        {
+            return uploaded = await _mqttFileUploader.UploadFile(filename, operation, cancellationToken);
+        }
+        finally
+        {
+            if (!uploaded)
+            {
+                uploadCompleted(this, EventArgs.Empty);
+                await _messageDispatcher.Unsubscribe(operationSubscribeId);
+            }
+        }
     }
 
     public async Task ImportNewProject(string filename, CancellationToken cancellationToken = default)
@@ -631,8 +644,11 @@ public class ControlXService
         catch (Exception e)
         {
             // Any failure in directory creation, listening or publishing is logged and reported as
-            // false.
+            // false, and the downloader is let go so that a later download can start.
             _logger.LogError(e, "ControlXService.ProjectDownload");
+            _mqttFileDownloader?.StopListen();
+            UnsubscribeDownload();
+            _mqttFileDownloader = null;
         }
 
         return false;

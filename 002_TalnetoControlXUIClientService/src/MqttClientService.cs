@@ -161,7 +161,8 @@ public class MqttClientService : IClientService
         _logger?.LogInformation("Login with '[{host}]'", options.Host);
 
         // A fresh client is made on every login. The previous client's handlers were already
-        // removed in LogoutCore.
+        // removed in LogoutCore, so it is disposed.
+        _mqttClient?.Dispose();
         _mqttClient = new MqttClientFactory().CreateMqttClient();
 
         var builder = new MqttClientOptionsBuilder()

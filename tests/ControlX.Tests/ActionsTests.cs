@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Talneto.ControlX.Common.MultiplayerDto;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.ViewModels.Entities;
 using Talneto.ControlX.UIClient.ViewModels.Sections;
@@ -213,5 +214,19 @@ public class ActionsTests : StandInSession
         Assert.Contains("Sparkle", texts);
         Assert.Contains("#2", texts);
         window.Close();
+    }
+
+    [Fact]
+    public async Task After_the_service_restarts_scenario_changes_reach_it_again()
+    {
+        await TestWait.Until(() => Service.GroupsV2.Sum(g => g.Actions.Count) == Host.Groups.ScenarioCount);
+        await Service.Stop();
+        await Service.Start("hall");
+        await TestWait.Until(() => Service.GroupsV2.Sum(g => g.Actions.Count) == Host.Groups.ScenarioCount);
+
+        var chase = Service.GroupsV2.Single(g => g.Name == "Facade").Actions[2];
+        await Service.Update(new DmxPlayerTaskDto { GroupId = chase.GroupId, Idx = chase.Idx, Level = 40 });
+
+        await TestWait.Until(() => Service.GroupsV2.Single(g => g.Name == "Facade").Actions[2].Level == 40);
     }
 }

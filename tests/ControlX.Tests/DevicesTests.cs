@@ -160,13 +160,15 @@ public class DevicesTests : StandInSession
             context.SetOutput(context.Input);
         });
         await section.AddDeviceCommand.Execute();
-        await TestWait.Until(() => section.DynDevices.Count == 3);
-        Assert.Equal(["192.0.2.9", "192.0.2.11", "192.0.2.12"], section.DynDevices.Select(d => d.IpAddress));
+        // A device the controller reports without an address comes first, and last when descending.
+        await Host.Link.PublishAsync("ccx/project/devices/9", """{"Id":9,"Name":"Spare","IPAddress":null,"Universes":[]}""");
+        await TestWait.Until(() => section.DynDevices.Count == 4);
+        Assert.Equal([null, "192.0.2.9", "192.0.2.11", "192.0.2.12"], section.DynDevices.Select(d => d.IpAddress));
 
         section.SortMode = DevicesSortMode.IpDescending;
         Dispatcher.UIThread.RunJobs();
 
-        Assert.Equal(["192.0.2.12", "192.0.2.11", "192.0.2.9"], section.DynDevices.Select(d => d.IpAddress));
+        Assert.Equal(["192.0.2.12", "192.0.2.11", "192.0.2.9", null], section.DynDevices.Select(d => d.IpAddress));
     }
 
     [AvaloniaFact]

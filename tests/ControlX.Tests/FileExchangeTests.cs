@@ -1,6 +1,8 @@
 using System.IO.Compression;
+using Microsoft.Extensions.Logging.Abstractions;
 using MQTTnet;
 using MQTTnet.Formatter;
+using Talneto.ControlX.Common.Mqtt;
 using Talneto.ControlX.MqttTools.MqttFileExchanger;
 using Talneto.ControlX.UIClient.Service;
 using Talneto.ControlX.UIClient.Service.Common.EventsArgs;
@@ -136,5 +138,28 @@ public class FileExchangeTests : StandInSession
         service.CancelDownload();
         await service.Stop();
         await sender.DisconnectAsync();
+    }
+
+    [Fact]
+    public async Task A_download_that_cannot_start_while_disconnected_leaves_the_next_one_free()
+    {
+        var options = new MqttClientOptionsBuilder().WithTcpServer("127.0.0.1", Host.TcpPort)
+            .WithCredentials("cx", "cx").WithProtocolVersion(MqttProtocolVersion.V500).Build();
+        using var client = new MqttClientFactory().CreateMqttClient();
+        await client.ConnectAsync(options);
+        var dispatcher = new MqttMessageDispatcher(client);
+        await dispatcher.Connect();
+        var service = new ControlXService(dispatcher, client, NullLogger<ControlXService>.Instance);
+        await service.Start("hall");
+        var completed = false;
+        service.DownloadCompleted += (_, _) => completed = true;
+
+        await client.DisconnectAsync();
+        Assert.False(await service.StartDownload(_folder));
+
+        await client.ConnectAsync(options);
+        Assert.True(await service.StartDownload(_folder));
+        await TestWait.Until(() => completed);
+        await service.Stop();
     }
 }

@@ -4,6 +4,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using ControlXController;
+using Talneto.ControlX.UIClient.Service.Utils;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
 
@@ -110,5 +111,15 @@ public class HistoryTests : StandInSession
         Assert.Contains("new", warningText.Classes);
         Assert.True(section.HistoryMessages[0].IsStarted);
         window.Close();
+    }
+
+    [Fact]
+    public void Zip_writes_a_whole_gzip_stream_that_Unzip_reads_back()
+    {
+        var zipped = ZipHelper.Zip("Scenario started");
+
+        // A whole gzip stream ends with the length of its input.
+        Assert.Equal(16, BitConverter.ToInt32(zipped, zipped.Length - 4));
+        Assert.Equal("Scenario started", ZipHelper.Unzip(zipped));
     }
 }

@@ -1,3 +1,4 @@
+using MQTTnet;
 using MQTTnet.Server;
 using Talneto.ControlX.UIClient.Service.Common;
 
@@ -91,5 +92,16 @@ public class ServiceLoginTests : StandInSession
 
         Assert.False(Client.IsLogined);
         Assert.Empty(Client.AvailableServices);
+    }
+
+    [Fact]
+    public async Task An_empty_scheduler_state_of_an_unknown_service_lists_it_with_the_scheduler_off()
+    {
+        await Client.LoginAsync(Options());
+
+        await Host.Link.Client.PublishAsync(new MqttApplicationMessageBuilder().WithTopic("talneto/cx/spare/v1/state/scheduler").Build());
+
+        await TestWait.Until(() => Client.AvailableServices.Any(s => s.Name == "spare"));
+        Assert.False(Client.AvailableServices.Single(s => s.Name == "spare").SchedulerState);
     }
 }

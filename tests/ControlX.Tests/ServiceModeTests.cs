@@ -76,6 +76,33 @@ public class ServiceModeTests : StandInSession
     }
 
     [AvaloniaFact]
+    public async Task Overflow_keeps_running_while_its_footprint_and_range_change_and_a_single_lamp_is_dark()
+    {
+        var section = OpenSection<OverflowTask>();
+        var overflow = (OverflowTask)section.CurrentTask;
+        overflow.RangeLenght = 512;
+        await TestWait.Until(() => overflow.LampCount == 170);
+        overflow.Speed = 20;
+        await overflow.StartCommand.Execute();
+
+        // Ticks and echoes go on while the ticked channel waits for the throttled recalculation.
+        overflow.FootprintItems.Single(item => item.Key == 'w').IsChecked = true;
+        await TestWait.Until(() => overflow.LampCount == 128);
+        _echoes.Clear();
+        await Echo(frame => frame.Take(12).Any(value => value != 0));
+
+        // Too short a range for two lamps: no gradient, nothing lit.
+        overflow.RangeLenght = 7;
+        await TestWait.Until(() => overflow.LampCount == 1);
+        _echoes.Clear();
+        await TestWait.Until(() => _echoes.Count >= 5);
+        Assert.All(_echoes.Last(), value => Assert.Equal(0, value));
+        Assert.True(overflow.IsRunning);
+        await overflow.StopCommand.Execute();
+        section.Deactivate();
+    }
+
+    [AvaloniaFact]
     public async Task Running_fire_lights_one_channel_at_brightness_and_steps_through_the_range()
     {
         var section = OpenSection<RunningFireSettingsViewModel>();
@@ -222,5 +249,20 @@ public class ServiceModeTests : StandInSession
         Assert.Equal(8, overflow.RangeLenght);
         window.Close();
         section.Deactivate();
+    }
+
+    [Fact]
+    public async Task Stopping_the_service_unsubscribes_its_service_mode_data()
+    {
+        var unsubscribed = new ConcurrentQueue<string>();
+        Host.Broker.Server.ClientUnsubscribedTopicAsync += e =>
+        {
+            unsubscribed.Enqueue(e.TopicFilter);
+            return Task.CompletedTask;
+        };
+
+        await Service.Stop();
+
+        await TestWait.Until(() => unsubscribed.Contains("talneto/cx/hall/ccx/service/data"));
     }
 }

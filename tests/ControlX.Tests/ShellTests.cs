@@ -3,16 +3,19 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.LogicalTree;
 using Avalonia.Styling;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Avalonia.Xaml.Interactivity;
 using DialogHostAvalonia;
 using Talneto.ControlX.UIClient;
 using Talneto.ControlX.UIClient.Settings;
 using Talneto.ControlX.UIClient.Utils.PlatformProviders;
 using Talneto.ControlX.UIClient.ViewModels;
 using Talneto.ControlX.UIClient.Views;
+using Talneto.ControlX.UIClient.Views.Controls;
 using Talneto.LocalizationService.Core.Localization;
 
 namespace ControlX.Tests;
@@ -116,5 +119,43 @@ public class ShellTests
             window.KeyTextInput(key);
         Assert.Equal("512", textBox.Text);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Number_text_box_behavior_pastes_only_a_number_in_its_range()
+    {
+        var textBox = new TextBox { Text = "" };
+        Interaction.GetBehaviors(textBox).Add(new NumberTextBoxBehavior { Minimum = 0, Maximum = 99, MaxLenght = 2 });
+        var window = new Window { Content = textBox };
+        window.Show();
+        textBox.Focus();
+
+        foreach (var (clip, expected) in new[] { ("abc", ""), ("150", ""), ("42", "42") })
+        {
+            await window.Clipboard!.SetDataAsync(new SlowClipboardText(clip));
+            textBox.Paste();
+            await TestWait.Until(() => textBox.Text == expected);
+            await Task.Delay(100);
+            Assert.Equal(expected, textBox.Text);
+        }
+        window.Close();
+    }
+
+    /// <summary>Clipboard text that arrives a little later, as from a real clipboard.</summary>
+    private sealed class SlowClipboardText(string text) : IAsyncDataTransfer, IAsyncDataTransferItem
+    {
+        public IReadOnlyList<DataFormat> Formats => [DataFormat.Text];
+
+        public IReadOnlyList<IAsyncDataTransferItem> Items => [this];
+
+        public async Task<object?> TryGetRawAsync(DataFormat format)
+        {
+            await Task.Delay(50);
+            return text;
+        }
+
+        public void Dispose()
+        {
+        }
     }
 }

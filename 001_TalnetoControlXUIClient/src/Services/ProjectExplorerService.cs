@@ -36,17 +36,23 @@ public class ProjectExplorerService : IProjectExplorerService
         var modules = await LoadModules();
         // Load all sections
         rootFolder.Children.Add(modules);
-        rootFolder.Children.Add(await LoadDevicesAsync());
-        rootFolder.Children.Add(await LoadPlcProgramsAsync());
-        rootFolder.Children.Add(await LoadHmiPagesAsync());
-        rootFolder.Children.Add(await LoadVisualizationsAsync());
-        rootFolder.Children.Add(await LoadAlarmsAsync());
-        rootFolder.Children.Add(await LoadExternalSourcesAsync());
+        rootFolder.Children.Add(SectionFolder("Devices", await LoadDevicesAsync()));
+        rootFolder.Children.Add(SectionFolder("PLC Programs", await LoadPlcProgramsAsync()));
+        rootFolder.Children.Add(SectionFolder("HMI Pages", await LoadHmiPagesAsync()));
+        rootFolder.Children.Add(SectionFolder("Visualizations", await LoadVisualizationsAsync()));
+        rootFolder.Children.Add(SectionFolder("Alarms", await LoadAlarmsAsync()));
+        rootFolder.Children.Add(SectionFolder("External Sources", await LoadExternalSourcesAsync()));
 
         // The root has an empty Name; only its Description reads Project Root, so anything
         // labelling nodes by Name shows it blank.
         return rootFolder;
     }
+
+    /// <summary>
+    /// One folder node holding a section's flat list, as Modules is one node holding its tree.
+    /// </summary>
+    private static FileExplorerViewModel SectionFolder(string name, List<FileExplorerViewModel> items) =>
+        new() { Identifier = Guid.NewGuid(), Name = name, Description = name, Children = items };
 
     /// <summary>
     /// Builds a fixed tree of up to four levels: Modules, then Core Modules and Application

@@ -27,7 +27,7 @@ public static class ApplicationInfo
         // single-file bundle, so the assembly version is used instead.
         if (string.IsNullOrEmpty(location))
         {
-            return assembly.GetName().Version?.ToString()??"0.0.9";
+            return assembly.GetName().Version?.ToString()??"0.0.0";
         }
 
         var fileVersionInfo = FileVersionInfo.GetVersionInfo(location);

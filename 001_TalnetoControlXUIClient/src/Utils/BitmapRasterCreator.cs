@@ -32,12 +32,13 @@ public static class BitmapRasterCreator
 
     public static Bitmap? GetBitmap(RasterDto raster, SKColor color)
     {
-        return GetBitmap(raster, new SKPaint
+        using var paint = new SKPaint
         {
             IsAntialias = true,
             Style = SKPaintStyle.Fill,
             Color = color
-        });
+        };
+        return GetBitmap(raster, paint);
     }
 
     public static Bitmap? GetBitmap(RasterDto raster, byte r, byte g, byte b)

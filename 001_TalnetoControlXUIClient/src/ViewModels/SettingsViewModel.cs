@@ -43,7 +43,7 @@ public partial class SettingsViewModel: ServiceSection
     [Reactive] private TimeSpan? _uptime;
     [Reactive] private DateTimeOffset? _startAt;
     [Reactive] private string _editServiceName = null!;
-    private string _serviceName;
+    [Reactive] private string _serviceName;
     
     [Reactive] private IObservable<bool> _isDirtySettings = null!;
     [Reactive] private IObservable<bool> _isTimeoutCorrect = null!;
@@ -78,8 +78,8 @@ public partial class SettingsViewModel: ServiceSection
 
         PartSize = _controlXService.PartSize;
         Timeout =  _controlXService.Timeout.ToString();
-        _serviceName = _controlXService.ServiceName;
-        EditServiceName = _serviceName;
+        ServiceName = _controlXService.ServiceName;
+        EditServiceName = ServiceName;
 
         _sizes = new List<int>();
         // Fills the part-size choices with powers of two from 2^10 to 2^23, so 1024, 2048, up to
@@ -128,12 +128,12 @@ public partial class SettingsViewModel: ServiceSection
             viewModel => viewModel.Timeout,
             timeout => !string.IsNullOrEmpty(timeout) && int.TryParse(timeout, out int time) && time > 0 && time < 10);
 
-        // The name must be non-empty and differ from the last name the service reported. Because
-        // _serviceName is read inside the lambda, it is re-checked only when EditServiceName
-        // changes, not when _serviceName changes.
+        // The name must be non-empty and differ from the last name the service reported; it is
+        // re-checked when either changes.
         _isServiceNameCorrect = this.WhenAnyValue(
             viewModel => viewModel.EditServiceName,
-            name => !string.IsNullOrEmpty(name) && !name.Equals(_serviceName));
+            viewModel => viewModel.ServiceName,
+            (name, serviceName) => !string.IsNullOrEmpty(name) && !name.Equals(serviceName));
 
         _isServiceNameCorrect.Subscribe();
 
@@ -169,9 +169,9 @@ public partial class SettingsViewModel: ServiceSection
     private void OnServiceNameChanged(object? sender, string e)
     {
         if (UiEvents.PostedToUi(() => OnServiceNameChanged(sender, e))) return;
-        // _serviceName is updated together with the edit field, so after a rename the edit box
+        // ServiceName is updated together with the edit field, so after a rename the edit box
         // equals the stored name and ApplyServiceName becomes disabled again.
-        EditServiceName = _serviceName = e;
+        EditServiceName = ServiceName = e;
     }
     
     private void OnUseArtNetBroadcastChanged(object? sender, bool e)

@@ -31,9 +31,10 @@ public partial class HistoryManagerView : ReactiveUserControl<HistoryManagerView
                 }
 
                 // Changes are handled on the UI thread because the handler reads control layout;
-                // the subscription ends when the view deactivates.
-                d(historyMessages.ToObservableChangeSet()
-                    .AsObservableList().Connect()
+                // the subscription and the list it reads end when the view deactivates.
+                var messages = historyMessages.ToObservableChangeSet().AsObservableList();
+                d(messages);
+                d(messages.Connect()
                     .ObserveOn(new AvaloniaSynchronizationContext())
                     .Do(CheckMessageContainer)
                     .Subscribe());

@@ -91,9 +91,11 @@ public partial class MainServiceView : ReactiveUI.Avalonia.ReactiveUserControl<M
         fullGrid.Children.Add(CreateStateToggle("IsMultiplayerEnabled", "ToggleMultiplayerCommand", 0));
         fullGrid.Children.Add(CreateStateToggle("IsSchedulerEnabled", "ToggleSchedulerCommand", 1));
 
+        // The bitmap is decoded when it is made, so the asset stream is closed right after.
+        using var logoStream = AssetLoader.Open(new Uri("avares://ControlX.UIClient/Assets/logo.png"));
         var logo = new Image
         {
-            Source = new Bitmap(AssetLoader.Open(new Uri("avares://ControlX.UIClient/Assets/logo.png"))),
+            Source = new Bitmap(logoStream),
             MaxHeight = 24,
             StretchDirection = StretchDirection.DownOnly,
             HorizontalAlignment = HorizontalAlignment.Center,

@@ -71,15 +71,14 @@ public class ActionService
     }
 
     /// <summary>
-    /// Levels above 100 wrap by modulo, e.g. 150 becomes 50 and 200 becomes 0; negative values pass
-    /// through unchanged.
+    /// Levels above 100 are sent as 100; negative values pass through unchanged.
     /// </summary>
     public async Task SetAllGroupLevel(int level)
     {
         string topic = string.Format(GROUPS_ALLLEVEL_TOPIC_PATTERN, BASE_TOPIC, _serviceId);
         if (level > 100)
         {
-            level = level % 100;
+            level = 100;
         }
         string payload = level.ToString();
 
@@ -244,10 +243,10 @@ public class ActionService
                 {
                     existing.Name = dto.Name;
                     existing.Level = dto.Level;
-                    // Group and index come from the topic for new entries; for existing ones Idx
-                    // is taken from the payload, so it may differ from the dictionary key.
+                    // Group and index come from the topic, so Idx stays the dictionary key that
+                    // later publishes address.
                     existing.GroupId = groupId;
-                    existing.Idx = dto.Idx;
+                    existing.Idx = order;
                     existing.ActionType = dto.ActionType;
                     ActionsChanged?.Invoke(this, new CollectionChangedEventArgs<DmxPlayerTaskDto>
                     {
@@ -364,8 +363,8 @@ public class ActionService
     }
 
     /// <summary>
-    /// Action subscription ids are not cleared here, so after a restart SubscribeToGroupActions
-    /// skips groups it still lists.
+    /// Action subscription ids and groups are cleared here, so after a restart the groups arrive
+    /// as new and their actions are subscribed again.
     /// </summary>
     public async Task Stop()
     {
@@ -374,5 +373,7 @@ public class ActionService
         {
             await _messageDispatcher.Unsubscribe(topicId);
         }
+        _actionsTopicIds.Clear();
+        _dmxGroups.Clear();
     }
 }

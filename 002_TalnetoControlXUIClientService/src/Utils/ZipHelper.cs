@@ -16,10 +16,10 @@ public static class ZipHelper
         {
             inputStream.CopyTo(gzipStream);
             gzipStream.Flush();
-            // Flush does not write the gzip footer, so this array is taken while the stream is
-            // still open.
-            return outputStream.ToArray();
         }
+        // Flush does not write the gzip footer; disposing the gzip stream does, so the array is
+        // taken after it is closed.
+        return outputStream.ToArray();
     }
 
     public static string Unzip(byte[] source)
@@ -40,7 +40,7 @@ public static class ZipHelper
     {
         // The content type is compared without case. Only "zip" payloads are decompressed, and
         // anything else is read as plain text.
-        return message.ContentType?.ToLower() == "zip"
+        return string.Equals(message.ContentType, "zip", StringComparison.OrdinalIgnoreCase)
             ? Unzip(message.Payload.ToArray())
             : message.ConvertPayloadToString();
     }

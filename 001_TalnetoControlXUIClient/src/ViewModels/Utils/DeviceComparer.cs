@@ -11,8 +11,9 @@ internal class DeviceComparer(DevicesSortMode mode = DevicesSortMode.IpAscending
 			? 1
 			: -1;
 
+		// A missing address sorts before any other, and equal to another missing one.
 		return direct *
-		       NormalizeIp(x?.IpAddress)?.CompareTo(NormalizeIp(y?.IpAddress)) ?? 1;
+		       string.Compare(NormalizeIp(x?.IpAddress), NormalizeIp(y?.IpAddress));
 	}
 
 

@@ -31,8 +31,9 @@ public partial class NumberTextBoxBehavior : Behavior<TextBox>
     }
 
     /// <summary>
-    /// The clipboard is read asynchronously, so Handled is set only after an await; pasted text
-    /// gets the same checks as typed text.
+    /// The clipboard is read asynchronously, so the text box's own paste is stopped before the
+    /// await and the pasted text is put in place of the selection here once it passes the same
+    /// checks as typed text.
     /// </summary>
     private async void PastingFromClipboardHandler(object? sender, RoutedEventArgs e)
     {
@@ -40,11 +41,13 @@ public partial class NumberTextBoxBehavior : Behavior<TextBox>
         var clipboard = TopLevel.GetTopLevel(AssociatedObject)?.Clipboard;
         if (clipboard != null)
         {
+            e.Handled = true;
             var text = await clipboard.TryGetTextAsync();
             if (text != null)
             {
                 var removedZero = RemoveLeadingZero(text, AssociatedObject);
-                e.Handled = !IsValid(removedZero, AssociatedObject);
+                if (IsValid(removedZero, AssociatedObject))
+                    AssociatedObject.SelectedText = text;
             }
         }
     }

@@ -11,13 +11,5 @@ public class FileExplorerViewModel
 
     public string Description { get; set; } = string.Empty;
 
-    public FileExplorerCollection Children { get; set; } = [];
-}
-
-/// <summary>
-/// The children of a node; adding a list adds each of its nodes.
-/// </summary>
-public class FileExplorerCollection : List<FileExplorerViewModel>
-{
-    public void Add(IEnumerable<FileExplorerViewModel> nodes) => AddRange(nodes);
+    public List<FileExplorerViewModel> Children { get; set; } = [];
 }

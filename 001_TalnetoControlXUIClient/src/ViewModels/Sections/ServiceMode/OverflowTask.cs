@@ -83,11 +83,13 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 			.Subscribe();
 
 		// Throttled so that quick edits to footprint or range trigger a single clear and rebuild;
-		// the position is reset because the old offset may not fit the new buffer.
+		// the position is reset because the old offset may not fit the new buffer. The old
+		// gradient is dropped at once, so no tick renders it into the changed footprint or range.
 		this.WhenAnyValue(
 				viewModel => viewModel.Footprint,
 				viewModel => viewModel.RangeStart,
 				viewModel => viewModel.RangeLenght)
+			.Do(_ => _flashColors = [])
 			.Throttle(TimeSpan.FromMilliseconds(350))
 			.ObserveOn(new AvaloniaSynchronizationContext())
 			.Do(_ =>
@@ -215,6 +217,8 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 
 	private void CalculateGradient()
 	{
+		// Cleared first, so a footprint or range that makes no gradient leaves nothing lit.
+		_outBuffer.AsSpan().Clear();
 		if (Footprint.Length == 0)
 		{
 			return;
@@ -228,8 +232,10 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 			return;
 		}
 
-		_bitmap = new WriteableBitmap(new PixelSize(_lampCount, 1), new Vector(96, 96), PixelFormats.Rgb24);
-		_outBuffer.AsSpan().Clear();
+		// The view takes the new bitmap before the old one is disposed.
+		var previousBitmap = _bitmap;
+		Bitmap = new WriteableBitmap(new PixelSize(_lampCount, 1), new Vector(96, 96), PixelFormats.Rgb24);
+		previousBitmap?.Dispose();
 
 		foreach (ServiceModeAddressViewModel address in Buffer)
 		{
@@ -375,7 +381,9 @@ public partial class OverflowTask : TimerServiceTaskViewModel
 		// 0 for it.
 		var bitmapBytes = new byte[_lampCount * PixelStep];
 
-		for (var i = 0; i < _lampCount; i++)
+		// Only the lamps of Footprint that fit in the range: until the throttled recalculation,
+		// _lampCount may still count the lamps of another footprint or range.
+		for (var i = 0; i < Math.Min(_lampCount, RangeLenght / Footprint.Length); i++)
 		{
 			var r = 0;
 			var g = 0;
